@@ -1,0 +1,13 @@
+namespace Brinonor.OilHunt2
+{
+    using Ads;
+    using UnityEngine;
+
+    /// <summary>
+    /// Empty behaviour; it holds no fields or logic.
+    /// </summary>
+    public class BalloonAnimationSequencer : MonoBehaviour
+    {
+
+    }
+}
