@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityToolbag;
+using TextSource = UnityToolbag.TextSource;
 
 namespace Brinonor.OilHunt2
 {

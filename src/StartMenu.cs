@@ -4,6 +4,7 @@ using DarkTonic.MasterAudio;
 using DG.Tweening;
 using GameAnalyticsSDK;
 using UnityToolbag;
+using TextSource = UnityToolbag.TextSource;
 using Spine;
 using SpineExtensions;
 

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UniRx;
 using DG.Tweening;
 using TMPro;
-using Brinonor.OilHunt2.Config;
 using DarkTonic.MasterAudio;
 using Brinonor.OilHunt2.Ads;
 using UnityToolbag.TextSource;

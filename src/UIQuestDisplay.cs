@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using TMPro;
 using UniRx;
-using Stores.Store;
 using UnityToolbag.TextSource;
 using UnityEngine.UI;
 using DarkTonic.MasterAudio;

@@ -1,6 +1,7 @@
 namespace Brinonor.OilHunt2.Ads
 {
     using Ads;
+    using System;
     using System.Collections;
     using UnityEngine;
     using UniRx;

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
 using UniRx;
-using Brinonor.OilHunt2.UI;
 
 namespace Brinonor.OilHunt2.Cheats
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityToolbag;
+using TextSource = UnityToolbag.TextSource;
 
 namespace Brinonor.OilHunt2.SocialGame
 {

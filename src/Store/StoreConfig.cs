@@ -1,11 +1,9 @@
 using UnityEngine;
 using Brinonor.OilHunt2.Ads;
-using Brinonor.TimedRewards;
 using UnityEngine.Purchasing;
 using UnityToolbag;
 using UnityToolbag.TextSource;
 using System;
-using Stores.Main;
 
 namespace Brinonor.OilHunt2.Store
 {

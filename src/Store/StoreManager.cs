@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.Purchasing;
 using Brinonor.OilHunt2.Ads;
-using Brinonor.TimedRewards;
 using System;
 using UniRx;
 using UnityToolbag.TextSource;

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using TMPro;
 using UnityEngine;
-using Stores.Store;
-using Stores.Main;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UniRx;

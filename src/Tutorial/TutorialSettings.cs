@@ -1,6 +1,7 @@
 using UnityEngine;
 using DG.Tweening;
 using UnityToolbag;
+using TextSource = UnityToolbag.TextSource;
 
 namespace Brinonor.OilHunt2.Tutorial
 {

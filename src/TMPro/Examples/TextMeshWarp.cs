@@ -153,7 +153,7 @@ namespace TMPro.Examples
                 // edits.
                 vertices = textInfo.meshInfo[materialIndex].vertices;
 
-                Vector2 midBaseline = new Vector2((vertices[vertexIndex + 0].x + vertices[vertexIndex + 2].x) / 2, charInfo.baseLine);
+                Vector3 midBaseline = new Vector2((vertices[vertexIndex + 0].x + vertices[vertexIndex + 2].x) / 2, charInfo.baseLine);
 
 
                 // Moves the quad so its baseline midpoint sits at the origin, making the rotation

@@ -1,0 +1,195 @@
+// Plain stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api), the ad service: loading
+// raises OnAdLoaded (or OnAdFailedToLoad when AdsHost says so) on a later frame; Show raises
+// opening (and started for the video) at once, then on a later frame rewarded (video only) and
+// closed. After a show the ad is no longer loaded. No ad is displayed.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace GoogleMobileAds.Api
+{
+    public class AdRequest
+    {
+        AdRequest()
+        {
+        }
+
+        public class Builder
+        {
+            public AdRequest Build()
+            {
+                return new AdRequest();
+            }
+        }
+    }
+
+    public class AdFailedToLoadEventArgs : EventArgs
+    {
+        public string Message { get; set; }
+    }
+
+    public class Reward : EventArgs
+    {
+        public string Type { get; set; }
+        public double Amount { get; set; }
+    }
+
+    public class InterstitialAd
+    {
+        readonly string adUnitId;
+        bool loaded;
+        bool destroyed;
+
+        public InterstitialAd(string adUnitId)
+        {
+            this.adUnitId = adUnitId;
+        }
+
+        public event EventHandler<EventArgs> OnAdLoaded;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdOpening;
+        public event EventHandler<EventArgs> OnAdClosed;
+
+        public void LoadAd(AdRequest request)
+        {
+            AdsHost.Load(adUnitId, () => !destroyed, () =>
+            {
+                loaded = true;
+                OnAdLoaded?.Invoke(this, EventArgs.Empty);
+            }, args => OnAdFailedToLoad?.Invoke(this, args));
+        }
+
+        public bool IsLoaded() => loaded && !destroyed;
+
+        public void Show()
+        {
+            if (!IsLoaded())
+            {
+                return;
+            }
+            loaded = false;
+            AdsHost.shown.Add(adUnitId);
+            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            ServiceQueue.Later(() =>
+            {
+                if (!destroyed)
+                {
+                    OnAdClosed?.Invoke(this, EventArgs.Empty);
+                }
+            });
+        }
+
+        public void Destroy()
+        {
+            destroyed = true;
+            loaded = false;
+        }
+    }
+
+    public class RewardBasedVideoAd
+    {
+        static RewardBasedVideoAd instance;
+        string adUnitId;
+        bool loaded;
+
+        static RewardBasedVideoAd()
+        {
+            EngineHost.ResetHook += () => instance = null;
+        }
+
+        RewardBasedVideoAd()
+        {
+        }
+
+        public static RewardBasedVideoAd Instance => instance ?? (instance = new RewardBasedVideoAd());
+
+        public event EventHandler<EventArgs> OnAdLoaded;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdOpening;
+        public event EventHandler<EventArgs> OnAdStarted;
+        public event EventHandler<EventArgs> OnAdClosed;
+        public event EventHandler<Reward> OnAdRewarded;
+
+        public void LoadAd(AdRequest request, string adUnitId)
+        {
+            this.adUnitId = adUnitId;
+            AdsHost.Load(adUnitId, () => instance == this, () =>
+            {
+                loaded = true;
+                OnAdLoaded?.Invoke(this, EventArgs.Empty);
+            }, args => OnAdFailedToLoad?.Invoke(this, args));
+        }
+
+        public bool IsLoaded() => loaded;
+
+        public void Show()
+        {
+            if (!loaded)
+            {
+                return;
+            }
+            loaded = false;
+            AdsHost.shown.Add(adUnitId);
+            bool reward = AdsHost.RewardVideos;
+            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            OnAdStarted?.Invoke(this, EventArgs.Empty);
+            ServiceQueue.Later(() =>
+            {
+                if (instance != this)
+                {
+                    return;
+                }
+                if (reward)
+                {
+                    OnAdRewarded?.Invoke(this, new Reward { Type = "Reward", Amount = 1.0 });
+                }
+                OnAdClosed?.Invoke(this, EventArgs.Empty);
+            });
+        }
+    }
+
+    // Host/test side of the ad service stand-in (not part of the SDK): whether loads fail,
+    // whether watched videos reward, and the ad unit ids of every ad shown.
+    public static class AdsHost
+    {
+        internal static readonly List<string> shown = new List<string>();
+
+        static AdsHost()
+        {
+            EngineHost.ResetHook += () =>
+            {
+                shown.Clear();
+                LoadsFail = false;
+                RewardVideos = true;
+            };
+        }
+
+        // When true, loads answer OnAdFailedToLoad ("No fill").
+        public static bool LoadsFail { get; set; }
+
+        // When false, a shown video closes without OnAdRewarded.
+        public static bool RewardVideos { get; set; } = true;
+
+        public static IReadOnlyList<string> Shown => shown;
+
+        internal static void Load(string adUnitId, Func<bool> alive, Action loaded, Action<AdFailedToLoadEventArgs> failed)
+        {
+            bool fail = LoadsFail || string.IsNullOrEmpty(adUnitId);
+            ServiceQueue.Later(() =>
+            {
+                if (!alive())
+                {
+                    return;
+                }
+                if (fail)
+                {
+                    failed(new AdFailedToLoadEventArgs { Message = string.IsNullOrEmpty(adUnitId) ? "Invalid ad unit id" : "No fill" });
+                }
+                else
+                {
+                    loaded();
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,101 @@
+// Plain stand-in for UTNotifications (device notifications): scheduled notifications are
+// recorded and readable through NotificationsHost; cancelling removes them. Nothing is shown.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UTNotifications
+{
+    public class Manager
+    {
+        static Manager instance;
+        internal readonly List<ScheduledNotification> scheduled = new List<ScheduledNotification>();
+        internal bool initialized;
+        internal bool enabled = true;
+        internal bool pushEnabled;
+        internal int badge;
+
+        static Manager()
+        {
+            EngineHost.ResetHook += () => instance = null;
+        }
+
+        public static Manager Instance => instance ?? (instance = new Manager());
+
+        public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
+        {
+            initialized = true;
+            return true;
+        }
+
+        public void SetBadge(int bandgeNumber)
+        {
+            badge = bandgeNumber;
+        }
+
+        public void SetNotificationsEnabled(bool enabled)
+        {
+            this.enabled = enabled;
+        }
+
+        public bool NotificationsEnabled() => enabled;
+
+        public void SetPushNotificationsEnabled(bool enable)
+        {
+            pushEnabled = enable;
+        }
+
+        public void CancelAllNotifications()
+        {
+            scheduled.Clear();
+        }
+
+        public void CancelNotification(int id)
+        {
+            scheduled.RemoveAll(n => n.Id == id);
+        }
+
+        public void ScheduleNotificationRepeating(DateTime triggerDateTime, int intervalSeconds, string title, string text,
+            int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
+        {
+            if (!initialized || !enabled)
+            {
+                Debug.LogWarning("UTNotifications: not initialized or disabled, notification not scheduled");
+                return;
+            }
+            CancelNotification(id);
+            scheduled.Add(new ScheduledNotification(id, triggerDateTime, intervalSeconds, title, text, badgeNumber));
+        }
+    }
+
+    // A notification as recorded by the stand-in (not a type of the real library).
+    public class ScheduledNotification
+    {
+        internal ScheduledNotification(int id, DateTime time, int intervalSeconds, string title, string text, int badgeNumber)
+        {
+            Id = id;
+            Time = time;
+            IntervalSeconds = intervalSeconds;
+            Title = title;
+            Text = text;
+            BadgeNumber = badgeNumber;
+        }
+
+        public int Id { get; }
+        public DateTime Time { get; }
+        public int IntervalSeconds { get; }
+        public string Title { get; }
+        public string Text { get; }
+        public int BadgeNumber { get; }
+    }
+
+    // Host/test side of the notifications stand-in (not part of the real library).
+    public static class NotificationsHost
+    {
+        public static IReadOnlyList<ScheduledNotification> Scheduled => Manager.Instance.scheduled;
+        public static bool Initialized => Manager.Instance.initialized;
+        public static bool Enabled => Manager.Instance.enabled;
+        public static bool PushEnabled => Manager.Instance.pushEnabled;
+        public static int Badge => Manager.Instance.badge;
+    }
+}

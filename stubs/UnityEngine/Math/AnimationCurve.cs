@@ -1,0 +1,159 @@
+// Plain stand-in for Unity's AnimationCurve, Keyframe and WrapMode (engine stand-in): cubic Hermite curves with wrap modes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum WrapMode
+    {
+        Default = 0,
+        Once = 1,
+        Clamp = 1,
+        Loop = 2,
+        PingPong = 4,
+        ClampForever = 8
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time;
+            this.value = value;
+            this.inTangent = inTangent;
+            this.outTangent = outTangent;
+        }
+    }
+
+    [Serializable]
+    public class AnimationCurve : IEquatable<AnimationCurve>
+    {
+        [SerializeField] Keyframe[] m_Keys = new Keyframe[0];
+        [SerializeField] WrapMode m_PreWrapMode = WrapMode.ClampForever;
+        [SerializeField] WrapMode m_PostWrapMode = WrapMode.ClampForever;
+
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public AnimationCurve() { }
+
+        public Keyframe[] keys
+        {
+            get { return (Keyframe[])Keys.Clone(); }
+            set
+            {
+                m_Keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray();
+            }
+        }
+        Keyframe[] Keys => m_Keys ?? (m_Keys = new Keyframe[0]);
+        public int length => Keys.Length;
+        public Keyframe this[int index] => Keys[index];
+        public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
+        public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
+
+        public float Evaluate(float time)
+        {
+            var k = Keys;
+            if (k.Length == 0) return 0f;
+            if (k.Length == 1) return k[0].value;
+            float start = k[0].time, end = k[k.Length - 1].time, len = end - start;
+            if (time < start) time = Wrap(time, start, len, m_PreWrapMode);
+            else if (time > end) time = Wrap(time, start, len, m_PostWrapMode);
+            if (time <= start) return k[0].value;
+            if (time >= end) return k[k.Length - 1].value;
+            int i = 1;
+            while (k[i].time < time) i++;
+            return Hermite(k[i - 1], k[i], time);
+        }
+
+        static float Wrap(float t, float start, float len, WrapMode mode)
+        {
+            if (len <= 0f) return start;
+            if (mode == WrapMode.Loop) return start + Mathf.Repeat(t - start, len);
+            if (mode == WrapMode.PingPong) return start + Mathf.PingPong(t - start, len);
+            return t; // Once/Clamp/ClampForever/Default: clamped by the caller.
+        }
+
+        static float Hermite(Keyframe a, Keyframe b, float t)
+        {
+            float dt = b.time - a.time;
+            if (dt <= 0f) return b.value;
+            float m0 = a.outTangent, m1 = b.inTangent;
+            if (float.IsInfinity(m0) || float.IsInfinity(m1)) return a.value;
+            float s = (t - a.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * m0 * dt
+                + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * m1 * dt;
+        }
+
+        // Returns the new key's index, or -1 when a key already sits at that time.
+        public int AddKey(Keyframe key)
+        {
+            var k = Keys;
+            int i = 0;
+            while (i < k.Length && k[i].time < key.time) i++;
+            if (i < k.Length && k[i].time == key.time) return -1;
+            var list = new List<Keyframe>(k);
+            list.Insert(i, key);
+            m_Keys = list.ToArray();
+            return i;
+        }
+
+        // The new key gets a smooth tangent: the mean slope to its neighbours (flat at the ends).
+        public int AddKey(float time, float value)
+        {
+            int i = AddKey(new Keyframe(time, value));
+            if (i < 0) return i;
+            var k = m_Keys;
+            if (i > 0 && i < k.Length - 1)
+            {
+                float slope = 0.5f * ((k[i].value - k[i - 1].value) / (k[i].time - k[i - 1].time)
+                    + (k[i + 1].value - k[i].value) / (k[i + 1].time - k[i].time));
+                k[i].inTangent = k[i].outTangent = slope;
+            }
+            return i;
+        }
+
+        public int MoveKey(int index, Keyframe key)
+        {
+            RemoveKey(index);
+            return AddKey(key);
+        }
+
+        public void RemoveKey(int index)
+        {
+            var list = new List<Keyframe>(Keys);
+            list.RemoveAt(index);
+            m_Keys = list.ToArray();
+        }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            float slope = timeStart == timeEnd ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, slope, slope), new Keyframe(timeEnd, valueEnd, slope, slope));
+        }
+
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
+            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
+            new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
+
+        public bool Equals(AnimationCurve o)
+        {
+            if (o is null) return false;
+            if (ReferenceEquals(this, o)) return true;
+            if (m_PreWrapMode != o.m_PreWrapMode || m_PostWrapMode != o.m_PostWrapMode || length != o.length) return false;
+            for (int i = 0; i < length; i++)
+                if (!Keys[i].Equals(o.Keys[i])) return false;
+            return true;
+        }
+        public override bool Equals(object o) => Equals(o as AnimationCurve);
+        public override int GetHashCode() => length.GetHashCode() ^ m_PreWrapMode.GetHashCode();
+    }
+}

@@ -1,0 +1,19 @@
+// Plain stand-in support: host-side calls for the camera, renderer and render-texture stand-ins.
+namespace UnityEngine
+{
+    public static partial class EngineHost
+    {
+        /// <summary>Gives a renderer without real art a local size (and centre), kept through Instantiate.</summary>
+        public static void SetArtSize(Renderer r, Vector3 size, Vector3 center = default(Vector3))
+        {
+            r.m_ArtSize = size;
+            r.m_ArtCenter = center;
+        }
+
+        /// <summary>How many times Camera.Render() was called since the last Reset.</summary>
+        public static int CameraRenderCalls { get { return Camera.manualRenders; } }
+
+        /// <summary>Temporary render textures taken and not yet released.</summary>
+        public static int HeldTemporaryRenderTextures { get { return RenderTexture.HeldCount; } }
+    }
+}
