@@ -1,0 +1,175 @@
+// The host's "StartMenu" scene: what the scene file would hold, built in code.
+using Brinonor.OilHunt2;
+using Brinonor.OilHunt2.Store;
+using DarkTonic.MasterAudio;
+using DG.Tweening;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityToolbag.TextSource;
+
+public static partial class Host
+{
+    static Camera MainCamera()
+    {
+        var cam = Add<Camera>("Main Camera", null, 0f, 0f);
+        cam.tag = "MainCamera";
+        cam.orthographic = true;
+        cam.orthographicSize = 5f;
+        cam.transform.position = new Vector3(0f, 0f, -10f);
+        return cam;
+    }
+
+    static PlaylistController Playlist(string name, params string[] songs)
+    {
+        var playlist = Add<PlaylistController>(name);
+        playlist.playlists.Add(new PlaylistController.Playlist { playlistName = name, songs = new System.Collections.Generic.List<string>(songs) });
+        playlist.startPlaylistName = name;
+        playlist.startPlaylistOnAwake = true;
+        return playlist;
+    }
+
+    static void BuildStartMenu()
+    {
+        var cam = MainCamera();
+        var menu = Add<StartMenu>("StartMenu");
+        Set(menu, "cam", cam);
+        Set(menu, "playerPosition", Obj("PlayerPosition", null, -3f, -2f).transform);
+        Set(menu, "playerPositionSad", Obj("PlayerPositionSad", null, 1f, -2f).transform);
+        Set(menu, "shipPosition", Obj("ShipPosition", null, 3f, -2f).transform);
+        var fill = Add<SpriteFill>("OilFill", null, -6f, 2f);
+        Set(fill, "sprite", SpriteArt("Sprite", fill, 1f, 3f));
+        Set(menu, "oilFill", fill);
+        var world = Obj("World").transform;
+        foreach (var quest in new[] { "Quest1", "Quest2", "Quest3" }) Obj(quest, world).SetActive(false);
+
+        var sounds = Add<DynamicSoundGroupCreator>("Sounds");
+        sounds.groupNames.AddRange(new[] { "UI_Button", "Burner", "OilDeposit", "LevelUp", "Footstep", "FloorHit", "Faucet", "Complete", "Incomplete" });
+        Set(menu, "sounds", sounds);
+        Set(menu, "playlistMusic", "Music");
+        Set(menu, "playlistWaves", "Waves");
+        Set(menu, "music", Playlist("Music", "Song1", "Song2", "Song3", "Song4"));
+        Set(menu, "waves", Playlist("Waves", "Waves"));
+        Set(menu, "fadeTime", 0.5f);
+        Set(menu, "sfxOilDeposit", "OilDeposit");
+        Set(menu, "panUp", 10f);
+        Set(menu, "panTime", 1f);
+        Set(menu, "txtRateTitle", "RateTitle");
+        Set(menu, "txtRateMessage", "RateMessage");
+        Set(menu, "txtConfirmReset", "ConfirmReset");
+        Set(menu, "txtConfirmExit", "ConfirmExit");
+        Set(menu, "ratingGoogleId", "market://details");
+
+        var canvas = Canvas("UI");
+        var back = Ui<UIBackButton>("BackExit", canvas, 0f, 0f);
+        Set(back, "action", new UnityEngine.Events.UnityEvent());
+        EngineHost.Wire(Get<UnityEngine.Events.UnityEvent>(back, "action"), menu, "ButtonExit");
+        var ui = canvas.gameObject.AddComponent<UIStartMenu>();
+        Set(menu, "uiRoot", ui);
+
+        var quests = Panel<UIQuestDisplay>("QuestPanel", canvas);
+        var inProgress = Ui("InProgress", quests);
+        Set(quests, "rootInProgress", inProgress.gameObject);
+        Set(quests, "labelMissionCount", Label("MissionCount", inProgress));
+        Set(quests, "labelNextUnlock", Label("NextUnlock", inProgress));
+        Set(quests, "labelAreaName", Label("AreaName", inProgress));
+        Set(quests, "labelProgressCounter", Label("Progress", inProgress));
+        Set(quests, "imageProgress", Ui<Image>("ProgressBar", inProgress));
+        var complete = Ui("Complete", quests);
+        Label("Label", complete, "All missions complete");
+        complete.gameObject.SetActive(false);
+        Set(quests, "rootComplete", complete.gameObject);
+        Set(quests, "unlockId", "QuestUnlock");
+        Set(quests, "textDisplayTime", 1.5f);
+        Set(quests, "alertScale", new Vector3(0.2f, 0.2f, 0.2f));
+        Set(quests, "alertTime", 0.3f);
+        Set(quests, "fillTime", 0.5f);
+        Set(quests, "hideTime", 0.5f);
+        Set(quests, "sfxLevelUp", "LevelUp");
+        Set(quests, "fxWin", Ui<ParticleSystem>("WinFx", quests));
+        Set(ui, "questDisplay", quests);
+
+        var buttonRoot = Ui("Buttons", canvas);
+        var group = Ui<CanvasGroup>("ButtonGroup", buttonRoot);
+        var play = Button("Play", group);
+        var playLabel = Label("PlayLabel", play, "Play");
+        Set(playLabel.gameObject.AddComponent<TextSourceField>(), "textId", "Play");
+        Set(ui, "buttonRoot", buttonRoot.gameObject);
+        Set(ui, "buttonGroup", group);
+        Set(ui, "btnPlay", play);
+        Set(ui, "labelPlay", playLabel);
+        Set(ui, "mainButton", play.transform);
+        Set(ui, "hideTime", 0.3f);
+        Set(ui, "scaleUp", 1.1f);
+        Set(ui, "scaleTime", 0.3f);
+        Set(ui, "loops", 2);
+        Set(ui, "pause", 2f);
+        Set(ui, "ease", Ease.InOutSine);
+
+        var tokens = Ui<UITokenCounter>("TokenCounter", canvas);
+        Set(tokens, "labelCount", Label("Count", tokens));
+        Set(ui, "tokenCount", tokens);
+        Set(menu, "tokenCount", tokens);
+
+        var settings = Panel<UIPanel>("SettingsPanel", canvas, false);
+        Set(ui, "panelSettings", settings);
+        Set(ui, "btnSettings", Button("Settings", group, settings, "ShowPanel", true));
+        var popup = Ui<UIStartPopup>("Popup", settings);
+        Button("Menu", popup, popup, "OpenMenuToggle");
+        Set(popup, "graphicOpen", Ui("OpenGraphic", popup));
+        var subRoot = Ui("SubButtons", popup, 160f, 500f);
+        var layout = subRoot.gameObject.AddComponent<VerticalLayoutUpwards>();
+        layout.childControlHeight = false;
+        layout.childForceExpandHeight = false;
+        Set(popup, "buttonRoot", subRoot);
+        Set(popup, "layout", layout);
+        var subs = new System.Collections.Generic.List<CanvasGroup>();
+        foreach (var name in new[] { "Reset", "Rate", "Achievements", "Tutorial", "Exit" })
+        {
+            var sub = Button(name, subRoot, menu, name == "Reset" ? "ButtonResetData" : "Button" + name);
+            subs.Add(sub.gameObject.AddComponent<CanvasGroup>());
+            if (name == "Achievements") Set(popup, "btnAchievement", sub.gameObject);
+        }
+        Set(popup, "subButtons", subs.ToArray());
+        Set(popup, "spacingCollapsed", -80f);
+        Set(popup, "spacingOpened", 10f);
+        Set(popup, "animTime", 0.3f);
+        Set(popup, "easingOpen", Ease.OutBack);
+        Set(popup, "easingClose", Ease.InBack);
+        Set(ui, "buttonPopup", popup);
+        Button("CloseSettings", settings, settings, "ShowPanel", false).gameObject.AddComponent<UIBackButton>();
+
+        var store = StorePanel(canvas, quests.gameObject);
+        Set(ui, "panelStore", store);
+        Set(ui, "btnStore", Button("Store", group, store, "ShowPanel", true));
+
+        var progress = Panel<UILevelProgress>("LevelProgress", canvas, false);
+        Set(progress, "labelWorld", Label("World", progress));
+        Set(progress, "labelLevel", Label("Level", progress));
+        Set(progress, "imageProgress", Ui<Image>("Progress", progress));
+        Set(ui, "levelProgress", progress);
+    }
+
+    /// <summary>The store panel (also in the game scene's continue offer).</summary>
+    static UIStoreInterface StorePanel(Component parent, params GameObject[] hide)
+    {
+        var store = Panel<UIStoreInterface>("StorePanel", parent, false);
+        foreach (var pack in new[] { "PackSmall", "PackMedium", "PackLarge" })
+        {
+            var item = Ui<UIStoreItem>(pack, store);
+            Set(item, "productId", pack);
+            Set(item, "labelName", Label("Name", item, pack));
+            Set(item, "labelPrice", Label("Price", item));
+            Set(item, "labelContentCount", Label("Count", item));
+            Set(item, "buttonPurchase", Button("Buy" + pack, item, item, "HandlePurchase"));
+            Set(store, "item" + pack.Substring(4), item);
+        }
+        var noAds = Ui<UIStoreNoAdsItem>("NoAds", store);
+        Set(noAds, "productId", "NoAds");
+        Set(noAds, "labelPrice", Label("Price", noAds));
+        Set(noAds, "buttonPurchase", Button("BuyNoAds", noAds, noAds, "HandlePurchase"));
+        Set(store, "hideObjects", hide);
+        Button("CloseStore", store, store, "ShowPanel", false).gameObject.AddComponent<UIBackButton>();
+        return store;
+    }
+}
