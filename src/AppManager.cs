@@ -48,6 +48,12 @@ namespace Brinonor.OilHunt2
         public UIDummyAd DummyAds { get { return dummyAds; } }
         public bool InTutorial { get; set; }
 
+        /// <summary>
+        /// Set by a lost game whose loss completed the oil flood count: the next level played is
+        /// flooded.
+        /// </summary>
+        public bool OilFloodPending { get; set; }
+
         private readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         private bool isReady;
         private Action onReady;

@@ -74,9 +74,10 @@ namespace UnityEngine
         public Vector3 min { get { return m_Center - m_Extent; } set { SetMinMax(value, max); } }
         public Vector3 max { get { return m_Center + m_Extent; } set { SetMinMax(min, value); } }
 
+        /// <summary>Halved before subtracting, so inverted extremes (max float as min) don't overflow.</summary>
         public void SetMinMax(Vector3 min, Vector3 max)
         {
-            m_Extent = (max - min) * 0.5f;
+            m_Extent = max * 0.5f - min * 0.5f;
             m_Center = min + m_Extent;
         }
         public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
