@@ -86,7 +86,7 @@ namespace Brinonor.OilHunt2
 
             PlayerEnergy.Value = settings.movement.startingEnergy;
             PlayerOilCollected.TakeUntilDestroy(this).Subscribe(oil => EnergyRatio.Value = oil / LevelOilGoal);
-            EnergyRatio.TakeUntilDestroy(this).Where(ratio => ratio >= 1f).First().Subscribe(_ => Win());
+            EnergyRatio.TakeUntilDestroy(this).Where(ratio => ratio >= 1f).Take(1).Subscribe(_ => Win());
             GamePaused.TakeUntilDestroy(this).Subscribe(paused => Time.timeScale = paused ? 0f : 1f);
 
             DigAllowed = true;
