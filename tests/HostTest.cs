@@ -19,10 +19,11 @@ public abstract class HostTest : IDisposable
         Start();
     }
 
-    /// <summary>Starts the program (again), keeping the save folder.</summary>
-    protected void Start()
+    /// <summary>Starts the program (again), keeping the save folder; setup runs before the boot.</summary>
+    protected void Start(Action setup = null)
     {
         Host.Start(DataPath);
+        if (setup != null) setup();
         EngineHost.Run(2f);
     }
 
