@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Brinonor.OilHunt2;
 using Brinonor.OilHunt2.Ads;
+using Brinonor.OilHunt2.Cheats;
 using Brinonor.OilHunt2.Notifications;
 using Spine.Unity;
 using SpineExtensions;
@@ -66,6 +67,21 @@ public static partial class Host
         no.gameObject.AddComponent<UIBackButton>();
         Set(modal, "buttonNo", no.gameObject);
         Set(app, "modal", modal);
+
+        var cheats = Add<CheatListener>("Cheats", app);
+        cheats.rootStart = Ui("CheatsStart", canvas).gameObject;
+        cheats.lvlInput = Ui<TMP_InputField>("LevelInput", cheats.rootStart.transform);
+        Button("LevelDown", cheats.rootStart.transform, cheats, "AddPlayerLevel", -1);
+        Button("LevelUp", cheats.rootStart.transform, cheats, "AddPlayerLevel", 1);
+        Button("SetLevel", cheats.rootStart.transform, cheats, "SetPlayerLevel");
+        Button("ClearSave", cheats.rootStart.transform, cheats, "ClearPersistentSave");
+        Button("CloseCheats", cheats.rootStart.transform, cheats, "CloseCheats");
+        cheats.rootGame = Ui("CheatsGame", canvas).gameObject;
+        cheats.levelSlider = Ui<Slider>("OilSlider", cheats.rootGame.transform);
+        cheats.levelInput = Ui<InputField>("OilField", cheats.rootGame.transform);
+        Button("DebugWin", cheats.rootGame.transform, cheats, "DebugGameEnd", false);
+        Button("DebugLose", cheats.rootGame.transform, cheats, "DebugGameEnd", true);
+        Button("CloseGameCheats", cheats.rootGame.transform, cheats, "CloseCheats");
 
         var ad = Panel<UIDummyAd>("DummyAd", canvas);
         Label("Title", ad, "Test ad");

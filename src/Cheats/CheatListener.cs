@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -33,14 +34,31 @@ namespace Brinonor.OilHunt2.Cheats
         #endregion
 
         /// <summary>
-        /// Declared for touch detection but not read by any method in this class.
+        /// The gesture: requiredTouchs fingers, each within touchRadius (targetRatio of the screen's
+        /// shorter side) of a different screen corner.
         /// </summary>
         float touchRadius;
         Vector2[] comparePts;
 
         public void Start()
         {
+            touchRadius = Mathf.Min(Screen.width, Screen.height) * targetRatio;
+            comparePts = new[] { Vector2.zero, new Vector2(Screen.width, 0f), new Vector2(0f, Screen.height), new Vector2(Screen.width, Screen.height) };
             CloseCheats();
+        }
+
+        void Update()
+        {
+            if (Input.touchCount < requiredTouchs || !Input.touches.Any(t => t.phase == TouchPhase.Began))
+            {
+                return;
+            }
+
+            int corners = comparePts.Count(pt => Input.touches.Any(t => Vector2.Distance(pt, t.position) <= touchRadius));
+            if (corners >= requiredTouchs)
+            {
+                OpenCheats();
+            }
         }
 
         private void OpenCheats()
