@@ -1,5 +1,6 @@
 // The host's "Game" scene: what the scene file would hold, built in code.
 using Brinonor.OilHunt2;
+using Brinonor.OilHunt2.Tutorial;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -80,6 +81,19 @@ public static partial class Host
         Label("Title", pauseUI, "Paused");
         Button("Resume", pauseUI, pauseUI, "ButtonResume").gameObject.AddComponent<UIBackButton>();
         Set(ui, "pauseUI", pauseUI);
+
+        var flow = Add<TutorialFlow>("Tutorial");
+        var notification = Panel<UITutorialNotification>("TutorialNotification", canvas, false);
+        Set(notification, "layout", notification.GetComponent<RectTransform>());
+        Set(notification, "imageStatus", Ui<Image>("Status", notification));
+        Set(notification, "labelStatus", Label("Step", notification));
+        Set(notification, "notifEmpty", Art(0.5f, 0.5f));
+        Set(notification, "notifDone", Art(0.5f, 0.5f));
+        Set(notification, "notifIncomplete", Art(0.5f, 0.5f));
+        Set(notification, "completeSound", "Complete");
+        Set(notification, "incompleteSound", "Incomplete");
+        Set(flow, "labelNext", Label("Label", Button("TutorialNext", notification, notification, "ShowPanel", false)));
+        Set(flow, "notification", notification);
 
         var gameOver = Panel<UIGameOver>("GameOverPanel", canvas, false);
         Label("Title", gameOver, "Game over");

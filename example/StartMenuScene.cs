@@ -1,6 +1,7 @@
 // The host's "StartMenu" scene: what the scene file would hold, built in code.
 using Brinonor.OilHunt2;
 using Brinonor.OilHunt2.Store;
+using Brinonor.OilHunt2.Tutorial;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using TMPro;
@@ -147,6 +148,18 @@ public static partial class Host
         var store = StorePanel(canvas, quests.gameObject);
         Set(ui, "panelStore", store);
         Set(ui, "btnStore", Button("Store", group, store, "ShowPanel", true));
+
+        var flow = Add<TutorialFlow>("Tutorial");
+        var dialogue = Panel<UIDialogue>("Dialogue", canvas, false);
+        var next = Ui<UIFakeGraphic>("DialogueNext", dialogue, Screen.width, Screen.height).gameObject.AddComponent<Button>();
+        EngineHost.Wire(next.onClick, flow, "ButtonDialogueNext");
+        Set(dialogue, "canvas", canvas.GetComponent<Canvas>());
+        Set(dialogue, "labelDialogue", Label("Line", dialogue));
+        Set(dialogue, "tBubble", Ui("Bubble", dialogue));
+        Set(dialogue, "tTail", Ui("Tail", dialogue, 40f, 40f));
+        Set(dialogue, "tTailShadow", Ui("TailShadow", dialogue, 40f, 40f));
+        Set(dialogue, "shadowOffset", new Vector2(4f, -4f));
+        Set(flow, "dialogue", dialogue);
 
         var progress = Panel<UILevelProgress>("LevelProgress", canvas, false);
         Set(progress, "labelWorld", Label("World", progress));

@@ -305,8 +305,12 @@ namespace Brinonor.OilHunt2
             StopPlay();
 
             int levelsBefore = app.PlayerData.levelsWon.Value;
-            app.PlayerData.MarkLevelWin();
-            app.DataSave();
+            // The tutorial level is not one of the player's levels.
+            if (!app.InTutorial)
+            {
+                app.PlayerData.MarkLevelWin();
+                app.DataSave();
+            }
             bool questUpdate = app.PlayerData.levelsWon.Value != levelsBefore;
 
             Observable.FromCoroutine(WinSequence).TakeUntilDestroy(this).Subscribe(_ =>

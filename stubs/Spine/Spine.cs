@@ -117,18 +117,6 @@ namespace Spine
         public float TrackTime { get; set; }
         public float TrackEnd { get; set; } = float.MaxValue;
         public float TimeScale { get; set; } = 1;
-        public float AnimationEnd => Animation.Duration;
-        public bool IsComplete => TrackTime >= Animation.Duration;
-
-        public float AnimationTime
-        {
-            get
-            {
-                float d = Animation.Duration;
-                if (Loop) return d > 0 ? TrackTime % d : 0;
-                return Math.Min(TrackTime, d);
-            }
-        }
 
         public event AnimationState.TrackEntryDelegate Start, End, Complete;
         public event AnimationState.TrackEntryEventDelegate Event;
@@ -239,11 +227,6 @@ namespace Spine
             tracks[trackIndex] = null;
             QueueEnd(current);
             Drain();
-        }
-
-        public void ClearTracks()
-        {
-            for (int i = 0; i < tracks.Count; i++) ClearTrack(i);
         }
 
         /// <summary>Advances every track by delta x TimeScale x the entry's TimeScale.</summary>

@@ -38,12 +38,6 @@ namespace Spine.Unity
 
         [NonSerialized] SkeletonData skeletonData;
 
-        /// <summary>Forgets the built data, so the next GetSkeletonData reads the list again.</summary>
-        public void Clear()
-        {
-            skeletonData = null;
-        }
-
         /// <summary>Built once from the list and cached, so every skeleton shares its animations.</summary>
         public SkeletonData GetSkeletonData(bool quiet)
         {

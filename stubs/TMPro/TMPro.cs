@@ -106,17 +106,6 @@ namespace TMPro
             }
         }
 
-        public float fontSize
-        {
-            get => m_fontSize;
-            set
-            {
-                if (m_fontSize == value) return;
-                m_fontSize = value;
-                MarkChanged();
-            }
-        }
-
         /// <summary>
         /// Set when the text needs laying out again: like TMP, the layout is redone when the UI
         /// rebuilds its changed graphics at the end of the frame, or by ForceMeshUpdate.
@@ -276,12 +265,6 @@ namespace TMPro
     {
     }
 
-    /// <summary>World-space text.</summary>
-    [RequireComponent(typeof(MeshRenderer))]
-    public class TextMeshPro : TMP_Text
-    {
-    }
-
     public class TMP_InputField : Selectable
     {
         [Serializable]
@@ -292,18 +275,6 @@ namespace TMPro
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected string m_Text = "";
         [SerializeField] protected OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-
-        public TMP_Text textComponent
-        {
-            get => m_TextComponent;
-            set => m_TextComponent = value;
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
 
         /// <summary>Setting a different text shows it on the text component and raises onValueChanged.</summary>
         public string text

@@ -72,50 +72,6 @@ namespace UniRx
         }
     }
 
-    public sealed class CompositeDisposable : IDisposable
-    {
-        readonly List<IDisposable> items = new List<IDisposable>();
-
-        public bool IsDisposed { get; private set; }
-        public int Count => items.Count;
-
-        public void Add(IDisposable item)
-        {
-            if (IsDisposed)
-            {
-                item.Dispose();
-                return;
-            }
-            items.Add(item);
-        }
-
-        public bool Remove(IDisposable item)
-        {
-            if (!items.Remove(item))
-            {
-                return false;
-            }
-            item.Dispose();
-            return true;
-        }
-
-        public void Clear()
-        {
-            var copy = items.ToArray();
-            items.Clear();
-            foreach (var d in copy)
-            {
-                d.Dispose();
-            }
-        }
-
-        public void Dispose()
-        {
-            IsDisposed = true;
-            Clear();
-        }
-    }
-
     /// <summary>Observer from delegates; a missing onError rethrows, like UniRx.</summary>
     internal sealed class AnonymousObserver<T> : IObserver<T>
     {
@@ -149,8 +105,6 @@ namespace UniRx
         readonly List<IObserver<T>> observers = new List<IObserver<T>>();
         bool stopped;
         Exception error;
-
-        public bool HasObservers => observers.Count > 0;
 
         public void OnNext(T value)
         {
@@ -222,13 +176,10 @@ namespace UniRx
 
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
-        T Value { get; }
-        bool HasValue { get; }
     }
 
     public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
     {
-        new T Value { get; set; }
     }
 
     /// <summary>
@@ -303,10 +254,6 @@ namespace UniRx
     public class FloatReactiveProperty : ReactiveProperty<float>
     {
         public FloatReactiveProperty()
-        {
-        }
-
-        public FloatReactiveProperty(float initialValue) : base(initialValue)
         {
         }
     }

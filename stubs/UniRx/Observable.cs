@@ -405,9 +405,6 @@ namespace UniRx
                 }
             }, o.OnError, o.OnCompleted));
 
-        public static IObservable<TResult> Select<T, TResult>(this IObservable<T> source, Func<T, TResult> selector) =>
-            Pipe<T, TResult>(source, o => Observer<T>(x => o.OnNext(selector(x)), o.OnError, o.OnCompleted));
-
         public static IObservable<T> Take<T>(this IObservable<T> source, int count)
         {
             if (count <= 0)
@@ -431,26 +428,6 @@ namespace UniRx
                 }, o.OnError, o.OnCompleted);
             });
         }
-
-        public static IObservable<T> Skip<T>(this IObservable<T> source, int count) =>
-            Pipe<T, T>(source, o =>
-            {
-                int seen = 0;
-                return Observer<T>(x =>
-                {
-                    if (seen++ >= count)
-                    {
-                        o.OnNext(x);
-                    }
-                }, o.OnError, o.OnCompleted);
-            });
-
-        public static IObservable<T> First<T>(this IObservable<T> source) =>
-            Pipe<T, T>(source, o => Observer<T>(x =>
-            {
-                o.OnNext(x);
-                o.OnCompleted();
-            }, o.OnError, () => o.OnError(new InvalidOperationException("sequence is empty"))));
 
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) =>
             Pipe<T, T>(source, o => Observer<T>(x =>
@@ -529,27 +506,8 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) =>
             source.Subscribe(Observer(onNext, null, null));
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) =>
-            source.Subscribe(Observer(onNext, onError, null));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) =>
-            source.Subscribe(Observer(onNext, null, onCompleted));
-
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) =>
             source.Subscribe(Observer(onNext, onError, onCompleted));
-
-        /// <summary>Disposes the subscription when the component's GameObject is destroyed.</summary>
-        public static T AddTo<T>(this T disposable, Component owner) where T : IDisposable
-        {
-            var go = owner == null ? null : owner.gameObject;
-            if (go == null)
-            {
-                disposable.Dispose();
-                return disposable;
-            }
-            OnDestroyed(go, disposable.Dispose);
-            return disposable;
-        }
 
         /// <summary>Hooks the object's destruction; a failing action is logged like a message would be.</summary>
         static Action OnDestroyed(GameObject go, Action action)

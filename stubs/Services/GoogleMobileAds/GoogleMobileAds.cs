@@ -78,12 +78,6 @@ namespace GoogleMobileAds.Api
                 }
             });
         }
-
-        public void Destroy()
-        {
-            destroyed = true;
-            loaded = false;
-        }
     }
 
     public class RewardBasedVideoAd

@@ -182,28 +182,11 @@ namespace DarkTonic.MasterAudio
         // Every sound group name passed to a successful PlaySound, in order.
         public static IReadOnlyList<string> Played => played;
 
-        // Every name passed to StopAllOfSound, in order.
-        public static IReadOnlyList<string> Stopped => stopped;
-
-        // Registers sound groups the way the scene's Master Audio object would hold them.
-        public static void AddGroups(params string[] names)
-        {
-            groups.UnionWith(names);
-        }
-
-        public static bool HasGroup(string name) => groups.Contains(name);
-
-        public static string CurrentPlaylist(PlaylistController controller) => controller.current?.playlistName;
-
         public static string CurrentSong(PlaylistController controller)
         {
             var list = controller.current;
             return list == null || controller.songIndex < 0 ? null : list.songs[controller.songIndex];
         }
-
-        public static float Volume(SoundGroupVariation variation) => variation.volume;
-
-        public static float PlayTime(SoundGroupVariation variation) => variation.time;
 
         internal static void Fade(object owner, Func<float> get, Action<float> set, float to, float duration)
         {

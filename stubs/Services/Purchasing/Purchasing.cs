@@ -170,8 +170,6 @@ namespace UnityEngine.Purchasing
         }
 
         public Product[] all => products;
-
-        public Product WithID(string id) => Array.Find(products, p => p.definition.id == id);
     }
 
     public class PurchaseEventArgs
@@ -287,9 +285,6 @@ namespace UnityEngine.Purchasing
 
         // When true, the next Initialize answers OnInitializeFailed(PurchasingUnavailable).
         public static bool InitializeFails { get; set; }
-
-        // Product ids passed to InitiatePurchase, in order.
-        public static IReadOnlyList<string> PurchaseRequests => requests;
 
         // Price of a product (by product id) reported from the next Initialize; unset = 0.99 USD.
         public static void SetPrice(string productId, decimal price, string isoCurrencyCode)

@@ -12,18 +12,12 @@ namespace UnityEngine.SocialPlatforms
     public interface IAchievement
     {
         string id { get; set; }
-        double percentCompleted { get; set; }
         bool completed { get; }
-        bool hidden { get; }
-        DateTime lastReportedDate { get; }
-        void ReportProgress(Action<bool> callback);
     }
 
     public interface ILocalUser
     {
         string id { get; }
-        string userName { get; }
-        bool authenticated { get; }
         void Authenticate(Action<bool> callback);
     }
 
@@ -51,8 +45,6 @@ namespace UnityEngine
         {
             Active.ReportProgress(achievementID, progress, callback);
         }
-
-        public static void ShowAchievementsUI() => Active.ShowAchievementsUI();
     }
 }
 
@@ -65,19 +57,12 @@ namespace GooglePlayGames
         public string id { get; set; }
         public double percentCompleted { get; set; }
         public bool completed => percentCompleted >= 100.0;
-        public bool hidden => false;
         public DateTime lastReportedDate { get; internal set; }
-
-        public void ReportProgress(Action<bool> callback)
-        {
-            PlayGamesPlatform.Instance.ReportProgress(id, percentCompleted, callback);
-        }
     }
 
     public class PlayGamesLocalUser : ILocalUser
     {
         public string id => authenticated ? "player-1" : string.Empty;
-        public string userName => authenticated ? "Player" : string.Empty;
         public bool authenticated { get; internal set; }
 
         public void Authenticate(Action<bool> callback)

@@ -93,9 +93,5 @@ namespace UTNotifications
     public static class NotificationsHost
     {
         public static IReadOnlyList<ScheduledNotification> Scheduled => Manager.Instance.scheduled;
-        public static bool Initialized => Manager.Instance.initialized;
-        public static bool Enabled => Manager.Instance.enabled;
-        public static bool PushEnabled => Manager.Instance.pushEnabled;
-        public static int Badge => Manager.Instance.badge;
     }
 }

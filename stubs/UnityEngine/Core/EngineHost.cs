@@ -6,14 +6,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
     internal class SceneData
     {
-        static int nextHandle;
-        public readonly int handle = ++nextHandle;
         public string name;
         public readonly List<Transform> roots = new List<Transform>();
     }
@@ -284,8 +281,6 @@ namespace UnityEngine
             if (Enabled(c)) Call(c, "OnEnable");
         }
 
-        internal static bool Quieted { get { return quiet > 0; } }
-
         internal static Component ReplaceTransform(GameObject go, Type type)
         {
             var old = go.transform;
@@ -452,8 +447,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
-
     public struct Scene
     {
         readonly SceneData data;
@@ -461,10 +454,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
 
         public string name { get { return data?.name; } }
-        public int handle { get { return data == null ? 0 : data.handle; } }
-        public bool isLoaded { get { return data != null; } }
-        public bool IsValid() { return data != null; }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public GameObject[] GetRootGameObjects()
         {

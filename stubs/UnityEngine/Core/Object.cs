@@ -89,19 +89,7 @@ namespace UnityEngine
             }).ToArray();
         }
 
-        public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false); }
-
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false); }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, worldPositionStays);
-        }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
         {

@@ -3,7 +3,6 @@
 // yield instructions, SystemInfo and AudioListener.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,7 +17,6 @@ namespace UnityEngine
         public static float deltaTime { get { return inFixed ? fixedDeltaTime : frameDelta; } }
         public static float unscaledDeltaTime { get { return EngineHost.FrameStep; } }
         public static float time { get { return inFixed ? fixedTimeValue : frameTime; } }
-        public static float fixedTime { get { return fixedTimeValue; } }
         public static float unscaledTime { get { return unscaled; } }
         public static float realtimeSinceStartup { get { return unscaled; } }
         public static int frameCount { get { return frames; } }
@@ -74,17 +72,8 @@ namespace UnityEngine
 
         public static int touchCount { get { return current.Length; } }
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
-        public static bool touchSupported { get { return true; } }
-        public static bool touchPressureSupported { get { return false; } }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Touch GetTouch(int index) { return current[index]; }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
-        public static bool GetKey(KeyCode key) { return down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static Vector3 mousePosition { get { return current.Length > 0 ? (Vector3)current[0].position : Vector3.zero; } }
-        public static bool GetMouseButton(int button) { return button == 0 && current.Any(t => t.phase != TouchPhase.Ended); }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && current.Any(t => t.phase == TouchPhase.Began); }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && current.Any(t => t.phase == TouchPhase.Ended); }
 
         internal static void SetHeld(Vector2[] positions) { held = positions; }
         internal static void Press(KeyCode key) { pending.Add(key); }
@@ -134,15 +123,11 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { Android = 11, IPhonePlayer = 8 }
-
     public static class Application
     {
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
-        public static int targetFrameRate { get; set; } = -1;
         public static void Quit() { EngineHost.QuitRequested = true; }
     }
 
@@ -150,7 +135,6 @@ namespace UnityEngine
     {
         public static int width { get { return 1920; } }
         public static int height { get { return 1080; } }
-        public static float dpi { get { return 400f; } }
     }
 
     public static class SystemInfo
@@ -177,7 +161,6 @@ namespace UnityEngine
         public float progress { get; internal set; }
         public bool isDone { get; private set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
         internal void Finish()
@@ -195,15 +178,11 @@ namespace UnityEngine
         public static void Log(object message) { EngineHost.Log("Log", Text(message)); }
         public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogFormat(Object context, string format, params object[] args) { LogFormat(format, args); }
         public static void LogWarning(object message) { EngineHost.Log("Warning", Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogWarningFormat(Object context, string format, params object[] args) { LogWarningFormat(format, args); }
         public static void LogError(object message) { EngineHost.Log("Error", Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { LogErrorFormat(format, args); }
         public static void LogException(Exception exception) { EngineHost.ReportException(exception, "Debug.LogException"); }
         public static void Break() { EngineHost.Log("Break", "Debug.Break"); }
     }

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
-
     public class Transform : Component, IEnumerable
     {
         [SerializeField] internal Vector3 m_LocalPosition;
@@ -56,38 +54,16 @@ namespace UnityEngine
         {
             get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
         }
-
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
 
         public bool IsChildOf(Transform other)
         {
             for (var t = this; t != null; t = t.m_Parent) if (t == other) return true;
             return false;
-        }
-
-        public Transform Find(string path)
-        {
-            var t = this;
-            foreach (var part in path.Split('/'))
-            {
-                t = t.children.Find(c => c.name == part);
-                if (t == null) return null;
-            }
-            return t;
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -135,16 +111,12 @@ namespace UnityEngine
             return m_Parent != null ? m_Parent.children : EngineHost.RootTransforms(gameObject);
         }
 
-        public int GetSiblingIndex() { return Siblings().IndexOf(this); }
-
         public void SetSiblingIndex(int index)
         {
             var s = Siblings();
             s.Remove(this);
             s.Insert(Mathf.Clamp(index, 0, s.Count), this);
         }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
     }
 }

@@ -1,6 +1,5 @@
 // Plain stand-in for Unity's AnimationCurve, Keyframe and WrapMode (engine stand-in): cubic Hermite curves with wrap modes.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -91,55 +90,11 @@ namespace UnityEngine
                 + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * m1 * dt;
         }
 
-        // Returns the new key's index, or -1 when a key already sits at that time.
-        public int AddKey(Keyframe key)
-        {
-            var k = Keys;
-            int i = 0;
-            while (i < k.Length && k[i].time < key.time) i++;
-            if (i < k.Length && k[i].time == key.time) return -1;
-            var list = new List<Keyframe>(k);
-            list.Insert(i, key);
-            m_Keys = list.ToArray();
-            return i;
-        }
-
-        // The new key gets a smooth tangent: the mean slope to its neighbours (flat at the ends).
-        public int AddKey(float time, float value)
-        {
-            int i = AddKey(new Keyframe(time, value));
-            if (i < 0) return i;
-            var k = m_Keys;
-            if (i > 0 && i < k.Length - 1)
-            {
-                float slope = 0.5f * ((k[i].value - k[i - 1].value) / (k[i].time - k[i - 1].time)
-                    + (k[i + 1].value - k[i].value) / (k[i + 1].time - k[i].time));
-                k[i].inTangent = k[i].outTangent = slope;
-            }
-            return i;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            var list = new List<Keyframe>(Keys);
-            list.RemoveAt(index);
-            m_Keys = list.ToArray();
-        }
-
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             float slope = timeStart == timeEnd ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, slope, slope), new Keyframe(timeEnd, valueEnd, slope, slope));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));

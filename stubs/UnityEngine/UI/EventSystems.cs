@@ -71,9 +71,6 @@ namespace UnityEngine.EventSystems
 
     public abstract class AbstractEventData
     {
-        public bool used { get; private set; }
-
-        public void Use() => used = true;
     }
 
     public class BaseEventData : AbstractEventData
@@ -84,7 +81,6 @@ namespace UnityEngine.EventSystems
         }
 
         public EventSystem eventSystem { get; }
-        public GameObject selectedObject { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -94,10 +90,7 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
         public int clickCount { get; set; }

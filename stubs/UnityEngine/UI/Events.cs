@@ -117,17 +117,6 @@ namespace UnityEngine.Events
             runtime?.Remove(d);
         }
 
-        public void RemoveAllListeners()
-        {
-            runtime?.Clear();
-        }
-
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-
         // Persistent calls first, then runtime listeners; a snapshot, so listeners may change meanwhile.
         protected void InvokeAll(object[] args, Action<Delegate> callRuntime)
         {
@@ -151,8 +140,6 @@ namespace UnityEngine.Events
         internal override Type[] ArgTypes => Type.EmptyTypes;
 
         public void AddListener(UnityAction call) => AddCall(call);
-
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
 
         public void Invoke() => InvokeAll(Array.Empty<object>(), d => ((UnityAction)d)());
     }

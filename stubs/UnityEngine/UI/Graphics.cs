@@ -13,8 +13,6 @@ namespace UnityEngine.UI
         public Vector3 normal;
         public Color32 color;
         public Vector2 uv0;
-
-        public static UIVertex simpleVert => new UIVertex { normal = Vector3.back, color = new Color32(255, 255, 255, 255) };
     }
 
     public class VertexHelper : IDisposable
@@ -23,7 +21,6 @@ namespace UnityEngine.UI
         readonly List<int> indices = new List<int>();
 
         public int currentVertCount => verts.Count;
-        public int currentIndexCount => indices.Count;
 
         public void Clear()
         {
@@ -36,21 +33,11 @@ namespace UnityEngine.UI
             verts.Add(new UIVertex { position = position, normal = Vector3.back, color = color, uv0 = uv0 });
         }
 
-        public void AddVert(UIVertex v) => verts.Add(v);
-
         public void AddTriangle(int i0, int i1, int i2)
         {
             indices.Add(i0);
             indices.Add(i1);
             indices.Add(i2);
-        }
-
-        public void AddUIVertexQuad(UIVertex[] quad)
-        {
-            int start = verts.Count;
-            verts.AddRange(quad);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
         }
 
         public void Dispose() => Clear();
@@ -71,7 +58,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
         [NonSerialized] internal int builtVertexCount = -1;
 
         static Graphic()
@@ -93,11 +79,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
-
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         public virtual void SetAllDirty()
         {
@@ -165,7 +147,6 @@ namespace UnityEngine.UI
         }
 
         public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod { get => m_FillMethod; set { m_FillMethod = value; SetVerticesDirty(); } }
 
         public float fillAmount
         {
@@ -268,8 +249,6 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public int fontSize { get => m_FontSize; set { m_FontSize = value; SetAllDirty(); } }
 
         string[] Lines => m_Text.Replace("\r", string.Empty).Split('\n');
 

@@ -78,7 +78,6 @@ namespace UnityEngine.UI
         }
 
         public RectOffset padding { get => m_Padding; set => SetProperty(ref m_Padding, value); }
-        public TextAnchor childAlignment { get => m_ChildAlignment; set => SetProperty(ref m_ChildAlignment, value); }
 
         protected RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
 
@@ -204,7 +203,6 @@ namespace UnityEngine.UI
         public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
         public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => SetProperty(ref m_ChildForceExpandHeight, value); }
-        public bool childControlWidth { get => m_ChildControlWidth; set => SetProperty(ref m_ChildControlWidth, value); }
         public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
 
         // Min, preferred and flexible size of one child on an axis: its own size when not controlled.

@@ -22,18 +22,8 @@ namespace UnityEngine
         {
         }
 
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            m_Left = left;
-            m_Right = right;
-            m_Top = top;
-            m_Bottom = bottom;
-        }
-
         public int left { get => m_Left; set => m_Left = value; }
-        public int right { get => m_Right; set => m_Right = value; }
         public int top { get => m_Top; set => m_Top = value; }
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
         public int horizontal => m_Left + m_Right;
         public int vertical => m_Top + m_Bottom;
     }
@@ -43,7 +33,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
 
         [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -128,14 +117,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            var s = m_SizeDelta;
-            s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-            sizeDelta = s;
-        }
-
         // Anchors to one parent edge, sets the size on that axis and the distance (inset) from that edge.
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
         {
@@ -196,7 +177,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         [SerializeField] RenderMode m_RenderMode;
-        [SerializeField] int m_SortingOrder;
         static readonly List<Canvas> enabledCanvases = new List<Canvas>();
 
         static Canvas()
@@ -205,7 +185,6 @@ namespace UnityEngine
         }
 
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; FitScreen(); } }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
         internal static IEnumerable<Canvas> Enabled => enabledCanvases.ToArray();
@@ -260,7 +239,6 @@ namespace UnityEngine
         public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
-        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
 
         // True when every enabled group from t up to the root (or to a group ignoring its parents) passes.
         internal static bool All(Transform t, Func<CanvasGroup, bool> test)

@@ -57,9 +57,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] protected float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
         public virtual float value { get => m_Value; set => Set(value); }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
@@ -89,8 +86,6 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; Show(); } }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public string text

@@ -217,8 +217,5 @@ namespace UnityEngine
             }
             return list;
         }
-
-        // Vertices from the graphic's last rebuild (end of frame); -1 if never built.
-        public static int VertexCount(Graphic graphic) => graphic.builtVertexCount;
     }
 }

@@ -1,8 +1,6 @@
 // Plain stand-in for Unity's Camera: real, self-consistent projection math (perspective and
 // orthographic, any rotation), Camera.main, and the end-of-frame render pass that sends
 // OnPreRender and recomputes Renderer.isVisible. Nothing is drawn.
-using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -33,50 +31,19 @@ namespace UnityEngine
             get { return EngineHost.Live<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera")); }
         }
 
-        public static Camera[] allCameras
-        {
-            get { return EngineHost.Live<Camera>().Where(c => c.isActiveAndEnabled).ToArray(); }
-        }
-
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-        /// <summary>Vertical field of view in degrees.</summary>
-        public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-        public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
-        public float depth { get { return m_Depth; } set { m_Depth = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
 
         public int pixelWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
         public int pixelHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
-        public Rect pixelRect { get { return new Rect(0, 0, pixelWidth, pixelHeight); } }
 
         /// <summary>Width over height of the pixel size unless set.</summary>
         public float aspect
         {
             get { return m_Aspect > 0f ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
             set { m_Aspect = value; }
-        }
-
-        /// <summary>World to camera space, where the camera looks down -z (OpenGL convention).</summary>
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get
-            {
-                var t = transform;
-                return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(t.position, t.rotation, Vector3.one).inverse;
-            }
-        }
-
-        public Matrix4x4 projectionMatrix
-        {
-            get
-            {
-                if (!m_Orthographic) return Matrix4x4.Perspective(m_FieldOfView, aspect, m_NearClipPlane, m_FarClipPlane);
-                float h = m_OrthographicSize, w = h * aspect;
-                return Matrix4x4.Ortho(-w, w, -h, h, m_NearClipPlane, m_FarClipPlane);
-            }
         }
 
         /// <summary>Half the view's width and height at the given distance along forward.</summary>

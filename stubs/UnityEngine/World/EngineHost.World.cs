@@ -9,11 +9,5 @@ namespace UnityEngine
             r.m_ArtSize = size;
             r.m_ArtCenter = center;
         }
-
-        /// <summary>How many times Camera.Render() was called since the last Reset.</summary>
-        public static int CameraRenderCalls { get { return Camera.manualRenders; } }
-
-        /// <summary>Temporary render textures taken and not yet released.</summary>
-        public static int HeldTemporaryRenderTextures { get { return RenderTexture.HeldCount; } }
     }
 }

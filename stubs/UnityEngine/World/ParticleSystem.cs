@@ -27,18 +27,7 @@ namespace UnityEngine
             [SerializeField] float m_ConstantMin, m_ConstantMax;
 
             public MinMaxCurve(float constant) : this() { m_ConstantMax = constant; }
-
-            public MinMaxCurve(float min, float max) : this()
-            {
-                m_Mode = ParticleSystemCurveMode.TwoConstants;
-                m_ConstantMin = min;
-                m_ConstantMax = max;
-            }
-
-            public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
             public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
-            public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
 
             /// <summary>One value: the constant, or a random pick between the two constants.</summary>
             internal float Sample()
@@ -71,7 +60,6 @@ namespace UnityEngine
             public bool playOnAwake { get { return s.m_PlayOnAwake; } set { s.m_PlayOnAwake = value; } }
             public MinMaxCurve startSpeed { get { return s.m_StartSpeed; } set { s.m_StartSpeed = value; } }
             public MinMaxCurve startLifetime { get { return s.m_StartLifetime; } set { s.m_StartLifetime = value; } }
-            public MinMaxCurve startSize { get { return s.m_StartSize; } set { s.m_StartSize = value; } }
             public MinMaxCurve gravityModifier { get { return s.m_GravityModifier; } set { s.m_GravityModifier = value; } }
             public int maxParticles { get { return s.m_MaxParticles; } set { s.m_MaxParticles = value; } }
         }
@@ -81,8 +69,6 @@ namespace UnityEngine
             readonly ParticleSystem s;
 
             internal EmissionModule(ParticleSystem system) { s = system; }
-
-            public bool enabled { get { return s.m_EmissionEnabled; } set { s.m_EmissionEnabled = value; } }
             public MinMaxCurve rateOverTime { get { return s.m_RateOverTime; } set { s.m_RateOverTime = value; } }
         }
 
@@ -118,11 +104,7 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
-
-        /// <summary>Playing lasts while emitting or while particles are still alive.</summary>
-        public bool isPlaying { get { return playing; } }
         public bool isEmitting { get { return playing && emitting; } }
-        public bool isStopped { get { return !playing; } }
         public int particleCount { get { return particles.Count; } }
         public float time { get { return m_Time; } set { m_Time = value; } }
 
@@ -161,21 +143,6 @@ namespace UnityEngine
             int n = Math.Min(array.Length, particles.Count);
             particles.CopyTo(0, array, 0, n);
             return n;
-        }
-
-        public void SetParticles(Particle[] array, int size = -1)
-        {
-            int n = size < 0 ? array.Length : Math.Min(size, array.Length);
-            particles.Clear();
-            particles.AddRange(array.Take(n));
-            Fit(custom1);
-            Fit(custom2);
-        }
-
-        void Fit(List<Vector4> data)
-        {
-            if (data.Count > particles.Count) data.RemoveRange(particles.Count, data.Count - particles.Count);
-            while (data.Count < particles.Count) data.Add(Vector4.zero);
         }
 
         List<Vector4> Stream(ParticleSystemCustomData stream)

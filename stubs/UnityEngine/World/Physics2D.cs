@@ -1,7 +1,6 @@
 // Plain stand-in for Unity's 2D physics: bodies fall and move by velocity or MovePosition each
 // fixed step, colliders answer OverlapPoint exactly, and trigger pairs get Enter/Stay/Exit
 // messages. No collision response; effectors only hold their values.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -84,13 +83,6 @@ namespace UnityEngine
             return new Shape2D { c = center, a = halfA, b = halfB };
         }
 
-        public Bounds Bounds(float z)
-        {
-            var e = circle ? new Vector2(r, r)
-                : new Vector2(Mathf.Abs(a.x) + Mathf.Abs(b.x), Mathf.Abs(a.y) + Mathf.Abs(b.y));
-            return new Bounds(new Vector3(c.x, c.y, z), new Vector3(e.x * 2f, e.y * 2f, 0f));
-        }
-
         public static bool Overlap(Shape2D s, Shape2D t)
         {
             if (s.circle && t.circle) return (s.c - t.c).sqrMagnitude <= (s.r + t.r) * (s.r + t.r);
@@ -143,24 +135,9 @@ namespace UnityEngine
             set { m_BodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         }
         public bool simulated { get { return m_Simulated; } set { m_Simulated = value; } }
-        public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
-        public float drag { get { return m_Drag; } set { m_Drag = value; } }
         public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         /// <summary>Degrees per second.</summary>
         public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
-
-        public Vector2 position
-        {
-            get { return transform.position; }
-            set { var p = transform.position; transform.position = new Vector3(value.x, value.y, p.z); }
-        }
-
-        /// <summary>Degrees around z.</summary>
-        public float rotation
-        {
-            get { return transform.eulerAngles.z; }
-            set { var e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
-        }
 
         /// <summary>Applied at the next physics step.</summary>
         public void MovePosition(Vector2 target) { pendingMove = target; }
@@ -207,8 +184,6 @@ namespace UnityEngine
             }
         }
 
-        public Bounds bounds { get { return Shape().Bounds(transform.position.z); } }
-
         public bool OverlapPoint(Vector2 point) { return Contains(point); }
 
         internal abstract Shape2D Shape();
@@ -224,8 +199,6 @@ namespace UnityEngine
         }
 
         internal Vector2 WorldCenter { get { return transform.TransformPoint(m_Offset); } }
-
-        internal Vector2 WorldVector(Vector2 v) { return transform.localToWorldMatrix.MultiplyVector(v); }
     }
 
     public sealed class CircleCollider2D : Collider2D
@@ -243,24 +216,6 @@ namespace UnityEngine
         internal override Shape2D Shape() { return new Shape2D { circle = true, c = WorldCenter, r = WorldRadius }; }
 
         internal override bool Contains(Vector2 point) { return (point - WorldCenter).sqrMagnitude <= WorldRadius * WorldRadius; }
-    }
-
-    public sealed class BoxCollider2D : Collider2D
-    {
-        [SerializeField] Vector2 m_Size = Vector2.one;
-
-        public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-
-        internal override Shape2D Shape()
-        {
-            return Shape2D.Box(WorldCenter, WorldVector(new Vector2(m_Size.x * 0.5f, 0f)), WorldVector(new Vector2(0f, m_Size.y * 0.5f)));
-        }
-
-        internal override bool Contains(Vector2 point)
-        {
-            var p = ToLocal(point);
-            return Mathf.Abs(p.x) <= m_Size.x * 0.5f && Mathf.Abs(p.y) <= m_Size.y * 0.5f;
-        }
     }
 
     public sealed class PolygonCollider2D : Collider2D
@@ -314,10 +269,5 @@ namespace UnityEngine
     /// <summary>Holds its settings; applies no forces.</summary>
     public sealed class PointEffector2D : Behaviour
     {
-        [field: SerializeField] public float forceMagnitude { get; set; }
-        [field: SerializeField] public float forceVariation { get; set; }
-        [field: SerializeField] public float distanceScale { get; set; } = 1f;
-        [field: SerializeField] public float drag { get; set; }
-        [field: SerializeField] public float angularDrag { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 // Plain stand-in for Unity's renderers and render assets: renderers with bounds, visibility and
 // sorting; materials and property blocks that keep their values; sprites, textures, render
 // textures, shaders and meshes that hold data only. Nothing is drawn.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -18,8 +17,6 @@ namespace UnityEngine
         internal readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Vector4 Get(string name) { Vector4 v; return values.TryGetValue(name, out v) ? v : Vector4.zero; }
-        public Texture GetTexture(string name) { Texture t; return textures.TryGetValue(name, out t) ? t : null; }
-        public bool Has(string name) { return values.ContainsKey(name) || textures.ContainsKey(name); }
         public void Clear() { values.Clear(); textures.Clear(); }
 
         public void CopyFrom(PropertyStore other)
@@ -33,17 +30,11 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyStore store = new PropertyStore();
-
-        public bool isEmpty { get { return store.values.Count == 0 && store.textures.Count == 0; } }
         public void Clear() { store.Clear(); }
         public void SetFloat(string name, float value) { store.values[name] = new Vector4(value, 0, 0, 0); }
-        public float GetFloat(string name) { return store.Get(name).x; }
         public void SetVector(string name, Vector4 value) { store.values[name] = value; }
         public Vector4 GetVector(string name) { return store.Get(name); }
-        public void SetColor(string name, Color value) { store.values[name] = value; }
-        public Color GetColor(string name) { return store.Get(name); }
         public void SetTexture(string name, Texture value) { store.textures[name] = value; }
-        public Texture GetTexture(string name) { return store.GetTexture(name); }
     }
 
     public sealed class Shader : Object
@@ -55,14 +46,6 @@ namespace UnityEngine
         Shader() { }
 
         public bool isSupported { get { return true; } }
-
-        /// <summary>Every shader name exists here; the same name gives the same shader.</summary>
-        public static Shader Find(string name)
-        {
-            Shader s;
-            if (!found.TryGetValue(name, out s) || s == null) found[name] = s = new Shader { name = name };
-            return s;
-        }
     }
 
     public class Material : Object
@@ -83,17 +66,8 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
-        public bool HasProperty(string name) { return store.Has(name); }
-        public void SetFloat(string name, float value) { store.values[name] = new Vector4(value, 0, 0, 0); }
-        public float GetFloat(string name) { return store.Get(name).x; }
         public void SetVector(string name, Vector4 value) { store.values[name] = value; }
-        public Vector4 GetVector(string name) { return store.Get(name); }
         public void SetColor(string name, Color value) { store.values[name] = value; }
-        public Color GetColor(string name) { return store.Get(name); }
-        public void SetTexture(string name, Texture value) { store.textures[name] = value; }
-        public Texture GetTexture(string name) { return store.GetTexture(name); }
     }
 
     public class Texture : Object
@@ -132,8 +106,6 @@ namespace UnityEngine
 
         public int depth { get; set; }
 
-        internal static int HeldCount { get { return held.Count; } }
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0)
         {
             var rt = pool.FirstOrDefault(t => t != null && t.width == width && t.height == height && t.depth == depthBuffer);
@@ -147,9 +119,6 @@ namespace UnityEngine
         {
             if (held.Remove(temp)) pool.Add(temp);
         }
-
-        /// <summary>No GPU memory behind it, so there is nothing to free.</summary>
-        public void Release() { }
     }
 
     public sealed class Sprite : Object
@@ -171,8 +140,6 @@ namespace UnityEngine
                 name = texture != null ? texture.name : ""
             };
         }
-
-        public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
         /// <summary>In pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get { return m_Pivot; } }
@@ -212,18 +179,6 @@ namespace UnityEngine
         [SerializeField] int[] m_Indices = new int[0];
         [SerializeField] MeshTopology m_Topology;
         [SerializeField] Bounds m_Bounds;
-
-        internal Mesh Copy()
-        {
-            return new Mesh
-            {
-                name = name + " Instance", m_Vertices = (Vector3[])m_Vertices.Clone(), m_Normals = (Vector3[])m_Normals.Clone(),
-                m_UV = (Vector2[])m_UV.Clone(), m_Indices = (int[])m_Indices.Clone(),
-                m_Topology = m_Topology, m_Bounds = m_Bounds
-            };
-        }
-
-        public int vertexCount { get { return m_Vertices.Length; } }
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
         public Vector3[] vertices
@@ -236,18 +191,6 @@ namespace UnityEngine
         {
             get { return (Vector3[])m_Normals.Clone(); }
             set { m_Normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-        }
-
-        public Vector2[] uv
-        {
-            get { return (Vector2[])m_UV.Clone(); }
-            set { m_UV = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-        }
-
-        public int[] triangles
-        {
-            get { return m_Topology == MeshTopology.Triangles ? (int[])m_Indices.Clone() : new int[0]; }
-            set { SetIndices(value, MeshTopology.Triangles, 0); }
         }
 
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
@@ -265,8 +208,6 @@ namespace UnityEngine
             m_Indices = indices != null ? (int[])indices.Clone() : new int[0];
             m_Topology = topology;
         }
-
-        public int[] GetIndices(int submesh) { return (int[])m_Indices.Clone(); }
 
         public void Clear()
         {
@@ -288,8 +229,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        static readonly List<string> sortingLayers = new List<string> { "Default" };
-
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
         [SerializeField] int m_SortingLayerID;
@@ -307,18 +246,6 @@ namespace UnityEngine
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
 
-        /// <summary>Layer names get ids in the order they are first used; "Default" is 0.</summary>
-        public string sortingLayerName
-        {
-            get { return m_SortingLayerID >= 0 && m_SortingLayerID < sortingLayers.Count ? sortingLayers[m_SortingLayerID] : ""; }
-            set
-            {
-                int id = sortingLayers.IndexOf(value);
-                if (id < 0) { id = sortingLayers.Count; sortingLayers.Add(value); }
-                m_SortingLayerID = id;
-            }
-        }
-
         public Material sharedMaterial
         {
             get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
@@ -330,20 +257,6 @@ namespace UnityEngine
         {
             get { return m_Materials.Length > 0 ? Instance(0) : null; }
             set { sharedMaterial = value; if (value != null) instances.Add(value); }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < m_Materials.Length; i++) Instance(i);
-                return (Material[])m_Materials.Clone();
-            }
-            set
-            {
-                m_Materials = value != null ? (Material[])value.Clone() : new Material[0];
-                instances.AddRange(m_Materials.Where(m => m != null));
-            }
         }
 
         Material Instance(int i)
@@ -406,20 +319,8 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         [SerializeField] Mesh m_Mesh;
-        Mesh owned;
 
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-
-        /// <summary>The first get copies the shared mesh into one owned by this filter.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_Mesh != null && !ReferenceEquals(m_Mesh, owned)) m_Mesh = owned = m_Mesh.Copy();
-                return m_Mesh;
-            }
-            set { m_Mesh = owned = value; }
-        }
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -443,9 +344,6 @@ namespace UnityEngine
 
         public Color color { get { return m_Color; } set { m_Color = value; } }
         public Vector2 size { get { return m_Size; } set { m_Size = value; } }
-        public SpriteDrawMode drawMode { get { return m_DrawMode; } set { m_DrawMode = value; } }
-        public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
-        public bool flipY { get { return m_FlipY; } set { m_FlipY = value; } }
 
         internal override Bounds LocalBox
         {
