@@ -10,6 +10,15 @@ public static partial class Host
     static void BuildGame()
     {
         var cam = MainCamera();
+        var metaballs = cam.gameObject.AddComponent<MetaballEffect>();
+        Set(metaballs, "shader", Shader.Find("Hidden/Metaball"));
+        var layerType = typeof(MetaballEffect).GetNestedType("MetaballLayer", System.Reflection.BindingFlags.NonPublic);
+        var layers = System.Array.CreateInstance(layerType, 1);
+        layers.SetValue(Set(System.Activator.CreateInstance(layerType), "cullingMask", (LayerMask)(1 << 9)), 0);
+        Set(metaballs, "layers", layers);
+        Set(metaballs, "color", new Color(0.1f, 0.1f, 0.1f, 1f));
+        Set(metaballs, "lightDir", new Vector2(0.5f, 0.5f));
+
         var game = Add<GameManagerV2>("GameManager");
         Set(game, "cam", cam);
         Set(game, "defaultLevel", Resources.Load<LevelData>("Levels/Level1"));

@@ -44,8 +44,20 @@ public static partial class Host
         var world = Obj("World").transform;
         foreach (var quest in new[] { "Quest1", "Quest2", "Quest3" }) Obj(quest, world).SetActive(false);
 
+        var ground = SpriteArt("Ground", null, 2f, 1f, 0f, -3f);
+        ground.transform.localScale = new Vector3(10.5f, 1f, 1f);
+        Set(ground.gameObject.AddComponent<SpriteTiled>(), "sprite", ground);
+        var character = Skeleton(null, "Spine/Character", 1f, 2f);
+        character.name = "Character";
+        character.transform.position = new Vector3(-6f, -2f, 0f);
+        Set(character.gameObject.AddComponent<AnimatedCharacter>(), "animations", new System.Collections.Generic.List<AnimatedCharacter.AnimList>
+        {
+            new AnimatedCharacter.AnimList { anims = new System.Collections.Generic.List<string> { "wave", "idle" } },
+            new AnimatedCharacter.AnimList { anims = new System.Collections.Generic.List<string> { "look", "idle" } }
+        });
+
         var sounds = Add<DynamicSoundGroupCreator>("Sounds");
-        sounds.groupNames.AddRange(new[] { "UI_Button", "Burner", "OilDeposit", "LevelUp", "Footstep", "FloorHit", "Faucet", "Complete", "Incomplete" });
+        sounds.groupNames.AddRange(new[] { "Seagull", "UI_Button", "Burner", "OilDeposit", "LevelUp", "Footstep", "FloorHit", "Faucet", "Complete", "Incomplete" });
         Set(menu, "sounds", sounds);
         Set(menu, "playlistMusic", "Music");
         Set(menu, "playlistWaves", "Waves");
@@ -62,6 +74,10 @@ public static partial class Host
         Set(menu, "ratingGoogleId", "market://details");
 
         var canvas = Canvas("UI");
+        var title = Label("Title", canvas, "Welcome");
+        var warp = title.gameObject.AddComponent<TMPro.Examples.TextMeshWarp>();
+        warp.VertexCurve = new AnimationCurve(new Keyframe(0f, 0f, 0f, 2f), new Keyframe(0.5f, 0.5f), new Keyframe(1f, 0f, -2f, 0f));
+        warp.CurveScale = 40f;
         var back = Ui<UIBackButton>("BackExit", canvas, 0f, 0f);
         Set(back, "action", new UnityEngine.Events.UnityEvent());
         EngineHost.Wire(Get<UnityEngine.Events.UnityEvent>(back, "action"), menu, "ButtonExit");

@@ -16,12 +16,11 @@ namespace DarkTonic.MasterAudio
                 return null;
             }
             AudioHost.played.Add(sType);
-            return new PlaySoundResult { ActingVariation = new SoundGroupVariation(sType, volumePercentage) };
+            return new PlaySoundResult { ActingVariation = new SoundGroupVariation(volumePercentage) };
         }
 
         public static void StopAllOfSound(string sType)
         {
-            AudioHost.stopped.Add(sType);
         }
     }
 
@@ -32,19 +31,15 @@ namespace DarkTonic.MasterAudio
 
     public class SoundGroupVariation
     {
-        internal readonly string group;
         internal float volume;
-        internal float time;
 
-        internal SoundGroupVariation(string group, float volume)
+        internal SoundGroupVariation(float volume)
         {
-            this.group = group;
             this.volume = volume;
         }
 
         public void JumpToTime(float timeToJumpTo)
         {
-            time = timeToJumpTo;
         }
 
         public void AdjustVolume(float volumePercentage)
@@ -151,18 +146,16 @@ namespace DarkTonic.MasterAudio
     }
 
     // Host/test side of the Master Audio stand-in (not part of the real library): registered
-    // groups, every sound played and stopped, playlists' state, and the per-frame volume fades.
+    // groups, every sound played, playlists' state, and the per-frame volume fades.
     public static class AudioHost
     {
         internal static readonly HashSet<string> groups = new HashSet<string>();
         internal static readonly List<string> played = new List<string>();
-        internal static readonly List<string> stopped = new List<string>();
         static readonly List<FadeJob> fades = new List<FadeJob>();
 
         class FadeJob
         {
             public object owner;
-            public Func<float> get;
             public Action<float> set;
             public float from, to, duration, elapsed;
         }
@@ -174,7 +167,6 @@ namespace DarkTonic.MasterAudio
             {
                 groups.Clear();
                 played.Clear();
-                stopped.Clear();
                 fades.Clear();
             };
         }
@@ -196,7 +188,7 @@ namespace DarkTonic.MasterAudio
                 set(to);
                 return;
             }
-            fades.Add(new FadeJob { owner = owner, get = get, set = set, from = get(), to = to, duration = duration });
+            fades.Add(new FadeJob { owner = owner, set = set, from = get(), to = to, duration = duration });
         }
 
         internal static void StopFade(object owner)

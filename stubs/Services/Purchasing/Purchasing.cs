@@ -236,7 +236,6 @@ namespace UnityEngine.Purchasing
 
         public void InitiatePurchase(Product product)
         {
-            BillingHost.requests.Add(product.definition.id);
             if (pending)
             {
                 ServiceQueue.Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending));
@@ -262,12 +261,11 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    // Host/test side of the billing stand-in (not part of Unity IAP): product prices, the test's
-    // approval of the next purchase, and the ids of every purchase the game started.
+    // Host/test side of the billing stand-in (not part of Unity IAP): product prices and the test's
+    // approval of the next purchase.
     public static class BillingHost
     {
         static readonly Dictionary<string, (decimal price, string iso)> prices = new Dictionary<string, (decimal, string)>();
-        internal static readonly List<string> requests = new List<string>();
         internal static bool approveNext;
         internal static int transactions;
 
@@ -276,7 +274,6 @@ namespace UnityEngine.Purchasing
             EngineHost.ResetHook += () =>
             {
                 prices.Clear();
-                requests.Clear();
                 approveNext = false;
                 InitializeFails = false;
                 transactions = 0;

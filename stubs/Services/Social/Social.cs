@@ -17,7 +17,6 @@ namespace UnityEngine.SocialPlatforms
 
     public interface ILocalUser
     {
-        string id { get; }
         void Authenticate(Action<bool> callback);
     }
 
@@ -62,7 +61,6 @@ namespace GooglePlayGames
 
     public class PlayGamesLocalUser : ILocalUser
     {
-        public string id => authenticated ? "player-1" : string.Empty;
         public bool authenticated { get; internal set; }
 
         public void Authenticate(Action<bool> callback)

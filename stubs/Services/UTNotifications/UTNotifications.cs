@@ -12,8 +12,6 @@ namespace UTNotifications
         internal readonly List<ScheduledNotification> scheduled = new List<ScheduledNotification>();
         internal bool initialized;
         internal bool enabled = true;
-        internal bool pushEnabled;
-        internal int badge;
 
         static Manager()
         {
@@ -30,7 +28,6 @@ namespace UTNotifications
 
         public void SetBadge(int bandgeNumber)
         {
-            badge = bandgeNumber;
         }
 
         public void SetNotificationsEnabled(bool enabled)
@@ -42,7 +39,6 @@ namespace UTNotifications
 
         public void SetPushNotificationsEnabled(bool enable)
         {
-            pushEnabled = enable;
         }
 
         public void CancelAllNotifications()

@@ -54,6 +54,7 @@ namespace UnityEngine
         {
             get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
         }
+
         public Vector3 localEulerAngles { get { return m_LocalRotation.eulerAngles; } set { m_LocalRotation = Quaternion.Euler(value); } }
         public Vector3 up { get { return rotation * Vector3.up; } }
 
@@ -117,6 +118,7 @@ namespace UnityEngine
             s.Remove(this);
             s.Insert(Mathf.Clamp(index, 0, s.Count), this);
         }
+
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
     }
 }

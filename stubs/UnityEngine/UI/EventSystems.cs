@@ -90,6 +90,7 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
+
         public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }

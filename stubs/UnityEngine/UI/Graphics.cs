@@ -1,6 +1,6 @@
 // Plain stand-in for Unity's UI graphics (UnityEngine.UI): Graphic, MaskableGraphic, VertexHelper,
 // UIVertex, Image and Text. Nothing is drawn; a dirty graphic rebuilds its vertex list at the end of
-// the frame, and that vertex count is what the host can read.
+// the frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -58,7 +58,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
-        [NonSerialized] internal int builtVertexCount = -1;
 
         static Graphic()
         {
@@ -114,6 +113,8 @@ namespace UnityEngine.UI
         {
         }
 
+        internal int builtVertexCount = -1;
+
         internal void Build()
         {
             var vh = new VertexHelper();
@@ -145,8 +146,6 @@ namespace UnityEngine.UI
                 SetAllDirty();
             }
         }
-
-        public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
 
         public float fillAmount
         {

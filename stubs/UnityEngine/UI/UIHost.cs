@@ -218,4 +218,10 @@ namespace UnityEngine
             return list;
         }
     }
+
+    public static partial class EngineHost
+    {
+        /// <summary>Vertices of a graphic's last mesh rebuild, -1 before any.</summary>
+        public static int VertexCount(UnityEngine.UI.Graphic graphic) => graphic.builtVertexCount;
+    }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        internal static int manualRenders;
-
         [SerializeField] bool m_Orthographic;
         [SerializeField] float m_OrthographicSize = 5f;
         [SerializeField] float m_FieldOfView = 60f;
@@ -22,7 +20,6 @@ namespace UnityEngine
         static Camera()
         {
             EngineHost.RenderHook += RenderFrame;
-            EngineHost.ResetHook += () => manualRenders = 0;
         }
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
@@ -113,8 +110,8 @@ namespace UnityEngine
             transform.rotation = other.transform.rotation;
         }
 
-        /// <summary>Draws nothing; counted for the host.</summary>
-        public void Render() { manualRenders++; }
+        /// <summary>Draws nothing.</summary>
+        public void Render() { EngineHost.CameraRenderCalls++; }
 
         /// <summary>Whether a world box touches the view: no side of the view has all eight corners outside.</summary>
         internal bool Sees(Bounds b)

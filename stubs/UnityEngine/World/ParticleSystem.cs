@@ -27,6 +27,7 @@ namespace UnityEngine
             [SerializeField] float m_ConstantMin, m_ConstantMax;
 
             public MinMaxCurve(float constant) : this() { m_ConstantMax = constant; }
+
             public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
 
             /// <summary>One value: the constant, or a random pick between the two constants.</summary>
@@ -69,6 +70,7 @@ namespace UnityEngine
             readonly ParticleSystem s;
 
             internal EmissionModule(ParticleSystem system) { s = system; }
+
             public MinMaxCurve rateOverTime { get { return s.m_RateOverTime; } set { s.m_RateOverTime = value; } }
         }
 
@@ -104,9 +106,9 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
+
         public bool isEmitting { get { return playing && emitting; } }
         public int particleCount { get { return particles.Count; } }
-        public float time { get { return m_Time; } set { m_Time = value; } }
 
         void OnEnable()
         {

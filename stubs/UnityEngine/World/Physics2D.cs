@@ -1,6 +1,6 @@
 // Plain stand-in for Unity's 2D physics: bodies fall and move by velocity or MovePosition each
 // fixed step, colliders answer OverlapPoint exactly, and trigger pairs get Enter/Stay/Exit
-// messages. No collision response; effectors only hold their values.
+// messages. No collision response; effectors do nothing.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -266,7 +266,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Holds its settings; applies no forces.</summary>
+    /// <summary>Applies no forces.</summary>
     public sealed class PointEffector2D : Behaviour
     {
     }

@@ -30,11 +30,14 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyStore store = new PropertyStore();
+
         public void Clear() { store.Clear(); }
         public void SetFloat(string name, float value) { store.values[name] = new Vector4(value, 0, 0, 0); }
         public void SetVector(string name, Vector4 value) { store.values[name] = value; }
         public Vector4 GetVector(string name) { return store.Get(name); }
         public void SetTexture(string name, Texture value) { store.textures[name] = value; }
+        public float GetFloat(string name) { return store.Get(name).x; }
+        public Texture GetTexture(string name) { Texture t; return store.textures.TryGetValue(name, out t) ? t : null; }
     }
 
     public sealed class Shader : Object
@@ -46,6 +49,14 @@ namespace UnityEngine
         Shader() { }
 
         public bool isSupported { get { return true; } }
+
+        /// <summary>Every shader name exists here; the same name gives the same shader.</summary>
+        public static Shader Find(string name)
+        {
+            Shader s;
+            if (!found.TryGetValue(name, out s) || s == null) found[name] = s = new Shader { name = name };
+            return s;
+        }
     }
 
     public class Material : Object
@@ -66,8 +77,10 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+
         public void SetVector(string name, Vector4 value) { store.values[name] = value; }
         public void SetColor(string name, Color value) { store.values[name] = value; }
+        public Vector4 GetVector(string name) { return store.Get(name); }
     }
 
     public class Texture : Object
@@ -89,7 +102,7 @@ namespace UnityEngine
 
     public sealed class RenderTexture : Texture
     {
-        static readonly List<RenderTexture> held = new List<RenderTexture>();
+        internal static readonly List<RenderTexture> held = new List<RenderTexture>();
         static readonly List<RenderTexture> pool = new List<RenderTexture>();
 
         static RenderTexture()
@@ -140,6 +153,7 @@ namespace UnityEngine
                 name = texture != null ? texture.name : ""
             };
         }
+
         public Rect rect { get { return m_Rect; } }
         /// <summary>In pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get { return m_Pivot; } }
@@ -179,6 +193,7 @@ namespace UnityEngine
         [SerializeField] int[] m_Indices = new int[0];
         [SerializeField] MeshTopology m_Topology;
         [SerializeField] Bounds m_Bounds;
+
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
         public Vector3[] vertices
