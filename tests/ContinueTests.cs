@@ -85,6 +85,23 @@ public class ContinueTests : HostTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(4f, Game.PlayerEnergy.Value);
         Assert.DoesNotContain("[ContinueAd]", Screen);
+
+        for (int i = 0; i < 20 && Game.PlayerEnergy.Value > 0f; i++) Host.Touch(1f, new Vector2(i % 2 == 0 ? 0.9f : 0.1f, 0.5f));
+        EngineHost.Run(0.5f);
+        Assert.Contains("[ContinueToken]", Screen);
+        Assert.DoesNotContain("[ContinueAd", Screen);
+    }
+
+    [Fact]
+    public void BelowTheContinueRatioTheGameIsLostWithoutAnOffer()
+    {
+        GameSettings.Instance.movement.startingEnergy = 8f;
+        PlayLevel();
+        for (int i = 0; i < 80 && Game.PlayerEnergy.Value > 0f; i++) Host.Touch(0.25f, new Vector2(i / 4 % 2 == 0 ? 0.9f : 0.1f, 0.5f));
+        EngineHost.Run(0.1f);
+        Assert.Contains("[ContinueToken x]", Screen);
+        EngineHost.Run(1.2f);
+        Assert.Contains("Game over", Screen);
     }
 
     [Fact]

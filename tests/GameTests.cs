@@ -33,6 +33,11 @@ public class GameTests : HostTest
     public void MovingSpendsEnergyAndTheCatchAddsOilAndEnergy()
     {
         PlayLevel();
+        var clouds = Game.Level.Panners[2].FirstBlock.transform;
+        float cloudX = clouds.position.x;
+        EngineHost.Run(1f);
+        Assert.Equal(cloudX - 0.5f, clouds.position.x, 2);
+
         float energy = Game.PlayerEnergy.Value;
         Host.Touch(0.02f, new Vector2(0.9f, 0.5f));
         Assert.Equal(0f, Game.Player.MoveSpeed);
@@ -45,6 +50,14 @@ public class GameTests : HostTest
         Assert.True(Game.Player.transform.position.x > 2f);
         Assert.True(Game.PlayerEnergy.Value < energy - 4f);
         Assert.Equal(Game.Player.transform.position.x, Camera.main.transform.position.x, 3);
+
+        EngineHost.Run(1f);
+        Game.PlayerEnergy.Value = GameSettings.Instance.movement.exhaustionThreshold;
+        EngineHost.SetTouches(new Vector2(100f, 500f));
+        EngineHost.Run(1f);
+        Assert.Equal(-GameSettings.Instance.movement.exhaustionSpeed, Game.Player.MoveSpeed, 3);
+        EngineHost.SetTouches();
+        Game.PlayerEnergy.Value = 40f;
 
         RunTo(Game.Caves[0]);
         float before = Game.PlayerEnergy.Value;
