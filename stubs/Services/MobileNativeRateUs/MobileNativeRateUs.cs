@@ -42,7 +42,7 @@ public class MobileNativeRateUs
     public void Start()
     {
         RateHost.prompts.Add(title + "|" + message);
-        Debug.LogFormat("Rate dialog: \"{0}\" - \"{1}\" (android: {2}, apple: {3})", title, message, androidAppUrl, appleId);
+        System.Console.WriteLine("Rate dialog: \"{0}\" - \"{1}\" (android: {2}, apple: {3})", title, message, androidAppUrl, appleId);
         MNDialogResult answer = RateHost.Answer;
         ServiceQueue.Later(() => OnComplete?.Invoke(answer));
     }

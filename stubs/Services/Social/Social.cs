@@ -132,7 +132,7 @@ namespace GooglePlayGames
         public void ShowAchievementsUI()
         {
             SocialHost.achievementsUIShown++;
-            Debug.Log("Achievements UI: " + SocialHost.Describe());
+            System.Console.WriteLine("Achievements UI: " + SocialHost.Describe());
         }
     }
 
