@@ -188,10 +188,7 @@ namespace Brinonor.OilHunt2
             }
 
             IsDrilling = true;
-            gameUI.CaveRun.ShowButtons(false);
-            DigAllowed = false;
-            Player.CanMove = false;
-            Player.MoveSpeed = 0f;
+            StopPlay();
             Player.IsAnimateMove = false;
             Player.SetAnim(0, Player.anims.pipeDrop, false);
             Observable.FromCoroutine(() => Drill(OverCave)).TakeUntilDestroy(this).Subscribe();
@@ -260,9 +257,7 @@ namespace Brinonor.OilHunt2
             IsDrilling = false;
             if (!ended)
             {
-                ResumePlayer();
-                DigAllowed = true;
-                wasOverCave = null;
+                ResumePlay();
             }
         }
 
@@ -271,6 +266,16 @@ namespace Brinonor.OilHunt2
             Player.CanMove = true;
             Player.IsAnimateMove = true;
             Player.ForceAnimRefresh = true;
+        }
+
+        /// <summary>
+        /// The player moves again and the drill buttons follow the cave under the pipe.
+        /// </summary>
+        void ResumePlay()
+        {
+            ResumePlayer();
+            DigAllowed = true;
+            wasOverCave = null;
         }
 
         void HandleCatch(Collider2D other)
@@ -406,9 +411,7 @@ namespace Brinonor.OilHunt2
             PlayerEnergy.Value = settings.movement.startingEnergy * settings.movement.startingRatio;
             gameUI.Continue.ShowPanel(false);
             offering = false;
-            ResumePlayer();
-            DigAllowed = true;
-            wasOverCave = null;
+            ResumePlay();
         }
 
         /// <summary>
