@@ -107,6 +107,7 @@ public static partial class Host
         Set(ui, "questDisplay", quests);
 
         var buttonRoot = Ui("Buttons", canvas);
+        buttonRoot.anchorMin = buttonRoot.anchorMax = buttonRoot.pivot = new Vector2(0.5f, 0f);
         var group = Ui<CanvasGroup>("ButtonGroup", buttonRoot);
         var play = Button("Play", group);
         var playLabel = Label("PlayLabel", play, "Play");

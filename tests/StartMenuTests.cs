@@ -94,7 +94,10 @@ public class StartMenuTests : HostTest
     {
         Tap("Play");
         Assert.True(App.GetParameter("IsAnimating", false));
-        EngineHost.Run(1.5f);
+        EngineHost.Run(0.5f);
+        Assert.DoesNotContain("[Store", Screen);
+        Assert.False(Host.Tap("Store"));
+        EngineHost.Run(1f);
         Assert.True(App.GetParameter("UsePlayerLevel", false));
         Assert.Contains("the desert\n  1/3", Screen);
         Assert.Equal("StartMenu", SceneManager.GetActiveScene().name);
@@ -175,6 +178,9 @@ public class StartMenuTests : HostTest
         Assert.Contains("Leave the game?", Screen);
         Host.Key(KeyCode.Escape);
         Assert.DoesNotContain("Leave the game?", Screen);
+        Host.Key(KeyCode.Escape);
+        Assert.Contains("Leave the game?", Screen);
+        Host.Key(KeyCode.Escape);
         Assert.False(EngineHost.QuitRequested);
 
         Host.Set(Menu, "txtConfirmExit", "NoSuchText");

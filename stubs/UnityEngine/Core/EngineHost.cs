@@ -165,10 +165,12 @@ namespace UnityEngine
                 if (c.Receiving) Call(c, message, args);
         }
 
+        // Only behaviours receiving when the pass begins get its message, as in Unity: one enabled
+        // during the pass gets it from the next frame on, one disabled during it no more.
         static void Broadcast(string message)
         {
-            foreach (var c in behaviours.ToArray())
-                if (c.started && c.Receiving) Call(c, message);
+            foreach (var c in behaviours.Where(b => b.started && b.Receiving).ToArray())
+                if (c.Receiving) Call(c, message);
         }
 
         static void RunStarts()

@@ -148,9 +148,28 @@ namespace UnityEngine
             ev.m_PersistentCalls.Add(call);
         }
 
-        // Active in the hierarchy and not faded out by a CanvasGroup.
+        // Active in the hierarchy, not faded out by a CanvasGroup and not wholly outside its root canvas.
         public static bool IsVisible(GameObject go) =>
-            go != null && go.activeInHierarchy && CanvasGroup.All(go.transform, g => g.alpha > 0f);
+            go != null && go.activeInHierarchy && CanvasGroup.All(go.transform, g => g.alpha > 0f) && OnCanvas(go.transform);
+
+        // False when a UI rect lies wholly outside the rect of its root canvas, both in world space.
+        static bool OnCanvas(Transform t)
+        {
+            Canvas root = null;
+            for (var p = t; p != null; p = p.parent)
+            {
+                root = p.GetComponent<Canvas>() ?? root;
+            }
+            if (!(t is RectTransform rt) || root == null || !(root.transform is RectTransform canvas))
+            {
+                return true;
+            }
+            Rect r = rt.rect, c = canvas.rect;
+            Vector3 a = rt.TransformPoint(new Vector3(r.xMin, r.yMin)), b = rt.TransformPoint(new Vector3(r.xMax, r.yMax));
+            Vector3 ca = canvas.TransformPoint(new Vector3(c.xMin, c.yMin)), cb = canvas.TransformPoint(new Vector3(c.xMax, c.yMax));
+            return Mathf.Min(a.x, b.x) <= Mathf.Max(ca.x, cb.x) && Mathf.Max(a.x, b.x) >= Mathf.Min(ca.x, cb.x)
+                && Mathf.Min(a.y, b.y) <= Mathf.Max(ca.y, cb.y) && Mathf.Max(a.y, b.y) >= Mathf.Min(ca.y, cb.y);
+        }
 
         // Visible, reachable by raycasts, and every Selectable on it interactable.
         public static bool IsPressable(GameObject go) =>
