@@ -10,8 +10,8 @@ namespace DG.Tweening
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
-    public enum LoopType { Restart, Yoyo, Incremental }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum LoopType { Restart, Yoyo }
+    public enum RotateMode { LocalAxisAdd }
 
     public static class DOTween
     {
@@ -146,14 +146,9 @@ namespace DG.Tweening
             playing = false;
         }
 
-        public void Kill(bool complete = false)
+        public void Kill()
         {
             if (!active || parent != null) return;
-            if (complete && loops >= 0)
-            {
-                Goto(Full);
-                if (!active) return;
-            }
             Deactivate();
             DOTween.Remove(this);
         }
@@ -222,7 +217,6 @@ namespace DG.Tweening
             float x = duration > 0 ? pos / duration : 1;
             if (loopType == LoopType.Yoyo && loop % 2 == 1) x = 1 - x;
             float e = Easing.Evaluate(this, x);
-            if (loopType == LoopType.Incremental) e += loop;
             Safe(() => setter(lerp(start, end, e)));
         }
     }

@@ -60,11 +60,7 @@ namespace UnityEngine
             if (t == typeof(AnimationCurve))
             {
                 var keys = (Keyframe[])Read(v.ValueKind == JsonValueKind.Array ? v : v.GetProperty("keys"), typeof(Keyframe[]), null);
-                var curve = new AnimationCurve(keys);
-                JsonElement wrap;
-                if (v.ValueKind == JsonValueKind.Object && v.TryGetProperty("preWrapMode", out wrap)) curve.preWrapMode = (WrapMode)Read(wrap, typeof(WrapMode), null);
-                if (v.ValueKind == JsonValueKind.Object && v.TryGetProperty("postWrapMode", out wrap)) curve.postWrapMode = (WrapMode)Read(wrap, typeof(WrapMode), null);
-                return curve;
+                return new AnimationCurve(keys);
             }
             if (t.IsArray)
             {

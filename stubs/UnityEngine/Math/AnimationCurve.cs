@@ -1,4 +1,4 @@
-// Plain stand-in for Unity's AnimationCurve, Keyframe and WrapMode (engine stand-in): cubic Hermite curves with wrap modes.
+// Plain stand-in for Unity's AnimationCurve, Keyframe and WrapMode (engine stand-in): cubic Hermite curves, clamped outside their keys.
 using System;
 using System.Linq;
 
@@ -9,8 +9,6 @@ namespace UnityEngine
         Default = 0,
         Once = 1,
         Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
         ClampForever = 8
     }
 
@@ -33,7 +31,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public class AnimationCurve : IEquatable<AnimationCurve>
+    public class AnimationCurve
     {
         [SerializeField] Keyframe[] m_Keys = new Keyframe[0];
         [SerializeField] WrapMode m_PreWrapMode = WrapMode.ClampForever;
@@ -61,22 +59,12 @@ namespace UnityEngine
             var k = Keys;
             if (k.Length == 0) return 0f;
             if (k.Length == 1) return k[0].value;
-            float start = k[0].time, end = k[k.Length - 1].time, len = end - start;
-            if (time < start) time = Wrap(time, start, len, m_PreWrapMode);
-            else if (time > end) time = Wrap(time, start, len, m_PostWrapMode);
+            float start = k[0].time, end = k[k.Length - 1].time;
             if (time <= start) return k[0].value;
             if (time >= end) return k[k.Length - 1].value;
             int i = 1;
             while (k[i].time < time) i++;
             return Hermite(k[i - 1], k[i], time);
-        }
-
-        static float Wrap(float t, float start, float len, WrapMode mode)
-        {
-            if (len <= 0f) return start;
-            if (mode == WrapMode.Loop) return start + Mathf.Repeat(t - start, len);
-            if (mode == WrapMode.PingPong) return start + Mathf.PingPong(t - start, len);
-            return t; // Once/Clamp/ClampForever/Default: clamped by the caller.
         }
 
         static float Hermite(Keyframe a, Keyframe b, float t)
@@ -98,17 +86,5 @@ namespace UnityEngine
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-
-        public bool Equals(AnimationCurve o)
-        {
-            if (o is null) return false;
-            if (ReferenceEquals(this, o)) return true;
-            if (m_PreWrapMode != o.m_PreWrapMode || m_PostWrapMode != o.m_PostWrapMode || length != o.length) return false;
-            for (int i = 0; i < length; i++)
-                if (!Keys[i].Equals(o.Keys[i])) return false;
-            return true;
-        }
-        public override bool Equals(object o) => Equals(o as AnimationCurve);
-        public override int GetHashCode() => length.GetHashCode() ^ m_PreWrapMode.GetHashCode();
     }
 }

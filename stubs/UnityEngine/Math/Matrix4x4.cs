@@ -1,12 +1,10 @@
 // Plain stand-in for Unity's Matrix4x4 (engine stand-in): column-vector 4x4 matrices (mRowCol) for transforms and projections.
 using System;
-using System.Globalization;
-using System.Linq;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         public float m00, m10, m20, m30;
         public float m01, m11, m21, m31;
@@ -43,8 +41,6 @@ namespace UnityEngine
 
         public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-
-        public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
@@ -111,19 +107,6 @@ namespace UnityEngine
                         r[i, j] = (float)(cof[j, i] / det);
                 return r;
             }
-        }
-
-        public bool Equals(Matrix4x4 o) =>
-            GetColumn(0).Equals(o.GetColumn(0)) && GetColumn(1).Equals(o.GetColumn(1)) && GetColumn(2).Equals(o.GetColumn(2)) && GetColumn(3).Equals(o.GetColumn(3));
-        public override bool Equals(object o) => o is Matrix4x4 m && Equals(m);
-        public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
-        public override string ToString()
-        {
-            var sb = new System.Text.StringBuilder();
-            for (int i = 0; i < 4; i++)
-                sb.Append(string.Join("\t", new[] { this[i, 0], this[i, 1], this[i, 2], this[i, 3] }
-                    .Select(v => v.ToString("F5", CultureInfo.InvariantCulture)))).Append('\n');
-            return sb.ToString();
         }
     }
 }

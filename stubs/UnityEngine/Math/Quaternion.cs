@@ -53,55 +53,12 @@ namespace UnityEngine
         }
         public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = normalized;
-                double qx = q.x, qy = q.y, qz = q.z, qw = q.w;
-                double m12 = 2 * (qy * qz - qw * qx);
-                double m02 = 2 * (qx * qz + qw * qy), m22 = 1 - 2 * (qx * qx + qy * qy);
-                double m10 = 2 * (qx * qy + qw * qz), m11 = 1 - 2 * (qx * qx + qz * qz);
-                double ex, ey, ez;
-                if (Math.Abs(m12) < 0.999999)
-                {
-                    ex = Math.Asin(-m12);
-                    ey = Math.Atan2(m02, m22);
-                    ez = Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Gimbal lock: put the whole yaw into y, z = 0.
-                    double m00 = 1 - 2 * (qy * qy + qz * qz), m20 = 2 * (qx * qz - qw * qy);
-                    ex = m12 < 0 ? Math.PI / 2 : -Math.PI / 2;
-                    ey = Math.Atan2(-m20, m00);
-                    ez = 0;
-                }
-                return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
-            }
-            set { this = Euler(value); }
-        }
-
-        static float Wrap360(double rad)
-        {
-            float d = (float)(rad * (180.0 / Math.PI)) % 360f;
-            if (d < 0f) d += 360f;
-            return d >= 360f ? 0f : d;
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float n = Dot(q, q);
             if (n < float.Epsilon) return identity;
             return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
         }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            float m = (float)Math.Sqrt(Dot(q, q));
-            return m < float.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-        public Quaternion normalized => Normalize(this);
 
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is Quaternion q && Equals(q);
