@@ -105,7 +105,6 @@ namespace UnityEngine
             Raise(LateUpdateHook);
             Raise(RenderHook);
             FlushDestroy();
-            Input.EndFrame();
         }
 
         /// <summary>Destroys every object and clears all engine state, like a fresh player.</summary>

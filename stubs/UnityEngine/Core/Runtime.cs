@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float deltaTime { get { return inFixed ? fixedDeltaTime : frameDelta; } }
         public static float unscaledDeltaTime { get { return EngineHost.FrameStep; } }
         public static float time { get { return inFixed ? fixedTimeValue : frameTime; } }
-        public static float unscaledTime { get { return unscaled; } }
         public static float realtimeSinceStartup { get { return unscaled; } }
         public static int frameCount { get { return frames; } }
 
@@ -46,29 +45,21 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
-        public float maximumPossiblePressure { get; set; }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Mouse0 = 323
+        Escape = 27
     }
 
     public static class Input
     {
         static Touch[] current = new Touch[0];
         static Vector2[] held = new Vector2[0];
-        static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 
         public static int touchCount { get { return current.Length; } }
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
@@ -87,7 +78,7 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
             {
                 bool wasDown = i < current.Length && current[i].phase != TouchPhase.Ended;
-                var t = new Touch { fingerId = i, deltaTime = Time.unscaledDeltaTime, tapCount = 1, pressure = 1f, maximumPossiblePressure = 1f };
+                var t = new Touch();
                 if (i < held.Length)
                 {
                     t.position = held[i];
@@ -103,15 +94,10 @@ namespace UnityEngine
                 next.Add(t);
             }
             current = next.ToArray();
-            up.Clear();
-            up.UnionWith(down);
             down.Clear();
             down.UnionWith(pending);
-            up.ExceptWith(down);
             pending.Clear();
         }
-
-        internal static void EndFrame() { }
 
         internal static void Reset()
         {
@@ -119,7 +105,6 @@ namespace UnityEngine
             held = new Vector2[0];
             pending.Clear();
             down.Clear();
-            up.Clear();
         }
     }
 
@@ -176,7 +161,6 @@ namespace UnityEngine
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { EngineHost.Log("Log", Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { EngineHost.Log("Warning", Text(message)); }
         public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }

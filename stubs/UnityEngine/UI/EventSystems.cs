@@ -51,53 +51,10 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class EventSystem : UIBehaviour
-    {
-        public static EventSystem current { get; set; }
-
-        protected override void OnEnable()
-        {
-            current = this;
-        }
-
-        protected override void OnDisable()
-        {
-            if (current == this)
-            {
-                current = null;
-            }
-        }
-    }
-
-    public abstract class AbstractEventData
-    {
-    }
-
-    public class BaseEventData : AbstractEventData
-    {
-        public BaseEventData(EventSystem eventSystem)
-        {
-            this.eventSystem = eventSystem;
-        }
-
-        public EventSystem eventSystem { get; }
-    }
-
-    public class PointerEventData : BaseEventData
+    public class PointerEventData
     {
         public enum InputButton { Left, Right, Middle }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-        }
-
-        public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool eligibleForClick { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerEnter { get; set; }
     }
 }

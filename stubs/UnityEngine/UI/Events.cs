@@ -10,7 +10,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
+    public enum PersistentListenerMode { Void, Int, Bool }
 
     [Serializable]
     public class PersistentCall
@@ -18,14 +18,11 @@ namespace UnityEngine.Events
         [SerializeField] internal Object m_Target;
         [SerializeField] internal string m_MethodName;
         [SerializeField] internal PersistentListenerMode m_Mode;
-        [SerializeField] internal Object m_ObjectArgument;
         [SerializeField] internal int m_IntArgument;
-        [SerializeField] internal float m_FloatArgument;
-        [SerializeField] internal string m_StringArgument;
         [SerializeField] internal bool m_BoolArgument;
 
         // The public instance method this call names, with parameters matching its mode.
-        internal MethodInfo Find(Type[] eventArgs)
+        internal MethodInfo Find()
         {
             if (m_Target is null || string.IsNullOrEmpty(m_MethodName))
             {
@@ -41,11 +38,7 @@ namespace UnityEngine.Events
                 bool ok = m_Mode switch
                 {
                     PersistentListenerMode.Void => ps.Length == 0,
-                    PersistentListenerMode.EventDefined => ps.Length == eventArgs.Length
-                        && Array.TrueForAll(ps, p => p.ParameterType == eventArgs[p.Position]),
-                    _ => ps.Length == 1 && ArgType() is Type t && (ps[0].ParameterType == t
-                        || (m_Mode == PersistentListenerMode.Object && ps[0].ParameterType.IsAssignableFrom(
-                            m_ObjectArgument is null ? typeof(Object) : m_ObjectArgument.GetType()))),
+                    _ => ps.Length == 1 && ps[0].ParameterType == ArgType(),
                 };
                 if (ok)
                 {
@@ -58,21 +51,18 @@ namespace UnityEngine.Events
         Type ArgType() => m_Mode switch
         {
             PersistentListenerMode.Int => typeof(int),
-            PersistentListenerMode.Float => typeof(float),
-            PersistentListenerMode.String => typeof(string),
             PersistentListenerMode.Bool => typeof(bool),
-            PersistentListenerMode.Object => typeof(Object),
             _ => null,
         };
 
-        internal void Invoke(Type[] eventArgs, object[] args)
+        internal void Invoke()
         {
             // A destroyed target is skipped, as Unity does.
             if (m_Target == null)
             {
                 return;
             }
-            var m = Find(eventArgs);
+            var m = Find();
             if (m == null)
             {
                 Debug.LogWarning("UnityEvent: no method " + m_MethodName + " on " + m_Target.GetType().Name);
@@ -81,12 +71,8 @@ namespace UnityEngine.Events
             object[] call = m_Mode switch
             {
                 PersistentListenerMode.Void => Array.Empty<object>(),
-                PersistentListenerMode.EventDefined => args,
                 PersistentListenerMode.Int => new object[] { m_IntArgument },
-                PersistentListenerMode.Float => new object[] { m_FloatArgument },
-                PersistentListenerMode.String => new object[] { m_StringArgument },
-                PersistentListenerMode.Bool => new object[] { m_BoolArgument },
-                _ => new object[] { m_ObjectArgument == null ? null : m_ObjectArgument },
+                _ => new object[] { m_BoolArgument },
             };
             try
             {
@@ -105,8 +91,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] List<Delegate> runtime;
 
-        internal abstract Type[] ArgTypes { get; }
-
         protected void AddCall(Delegate d)
         {
             (runtime ??= new List<Delegate>()).Add(d);
@@ -118,11 +102,11 @@ namespace UnityEngine.Events
         }
 
         // Persistent calls first, then runtime listeners; a snapshot, so listeners may change meanwhile.
-        protected void InvokeAll(object[] args, Action<Delegate> callRuntime)
+        protected void InvokeAll(Action<Delegate> callRuntime)
         {
             foreach (var call in m_PersistentCalls.ToArray())
             {
-                call.Invoke(ArgTypes, args);
+                call.Invoke();
             }
             if (runtime != null)
             {
@@ -137,22 +121,18 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        internal override Type[] ArgTypes => Type.EmptyTypes;
-
         public void AddListener(UnityAction call) => AddCall(call);
 
-        public void Invoke() => InvokeAll(Array.Empty<object>(), d => ((UnityAction)d)());
+        public void Invoke() => InvokeAll(d => ((UnityAction)d)());
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        internal override Type[] ArgTypes => new[] { typeof(T0) };
-
         public void AddListener(UnityAction<T0> call) => AddCall(call);
 
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
 
-        public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0));
+        public void Invoke(T0 arg0) => InvokeAll(d => ((UnityAction<T0>)d)(arg0));
     }
 }

@@ -129,12 +129,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic, ILayoutElement
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] Type m_Type;
-        [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1f;
 
         public Sprite sprite
@@ -186,29 +181,6 @@ namespace UnityEngine.UI
             rt.anchorMax = rt.anchorMin;
             rt.sizeDelta = NativeSize;
             SetAllDirty();
-        }
-
-        // A filled image draws the filled part along its fill direction; radial fills keep the full quad.
-        protected override void OnPopulateMesh(VertexHelper vh)
-        {
-            vh.Clear();
-            var r = rectTransform.rect;
-            if (m_Type == Type.Filled)
-            {
-                if (m_FillAmount <= 0f)
-                {
-                    return;
-                }
-                if (m_FillMethod == FillMethod.Horizontal)
-                {
-                    r.width *= m_FillAmount;
-                }
-                else if (m_FillMethod == FillMethod.Vertical)
-                {
-                    r.height *= m_FillAmount;
-                }
-            }
-            vh.AddRect(r, color);
         }
 
         public virtual float minWidth => 0f;

@@ -1,6 +1,7 @@
-// Plain stand-in for Unity's UI auto layout (UnityEngine.UI): layout elements, LayoutGroup,
-// HorizontalOrVerticalLayoutGroup and VerticalLayoutGroup placing their children, LayoutUtility and
-// LayoutRebuilder. A changed group is rebuilt at the end of the frame.
+// Plain stand-in for Unity's UI auto layout (UnityEngine.UI): ILayoutElement, LayoutGroup,
+// HorizontalOrVerticalLayoutGroup and VerticalLayoutGroup placing their children (the vertical pass
+// is left to subclasses), LayoutUtility and LayoutRebuilder. A changed group is rebuilt at the end of
+// the frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -20,50 +21,7 @@ namespace UnityEngine.UI
         void CalculateLayoutInputVertical();
     }
 
-    public interface ILayoutController
-    {
-        void SetLayoutHorizontal();
-        void SetLayoutVertical();
-    }
-
-    // Explicit sizes for its object; a negative value means "not set".
-    public class LayoutElement : UIBehaviour, ILayoutElement
-    {
-        [SerializeField] bool m_IgnoreLayout;
-        [SerializeField] float m_MinWidth = -1f, m_MinHeight = -1f;
-        [SerializeField] float m_PreferredWidth = -1f, m_PreferredHeight = -1f;
-        [SerializeField] float m_FlexibleWidth = -1f, m_FlexibleHeight = -1f;
-        [SerializeField] int m_LayoutPriority = 1;
-
-        public bool ignoreLayout { get => m_IgnoreLayout; set => Set(ref m_IgnoreLayout, value); }
-        public float minWidth { get => m_MinWidth; set => Set(ref m_MinWidth, value); }
-        public float minHeight { get => m_MinHeight; set => Set(ref m_MinHeight, value); }
-        public float preferredWidth { get => m_PreferredWidth; set => Set(ref m_PreferredWidth, value); }
-        public float preferredHeight { get => m_PreferredHeight; set => Set(ref m_PreferredHeight, value); }
-        public float flexibleWidth { get => m_FlexibleWidth; set => Set(ref m_FlexibleWidth, value); }
-        public float flexibleHeight { get => m_FlexibleHeight; set => Set(ref m_FlexibleHeight, value); }
-        public int layoutPriority { get => m_LayoutPriority; set => Set(ref m_LayoutPriority, value); }
-
-        public void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public void CalculateLayoutInputVertical()
-        {
-        }
-
-        void Set<T>(ref T field, T value)
-        {
-            field = value;
-            LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
-        }
-
-        protected override void OnEnable() => LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
-
-        protected override void OnDisable() => LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform);
-    }
-
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutController
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
@@ -91,13 +49,13 @@ namespace UnityEngine.UI
         public virtual float flexibleHeight => GetTotalFlexibleSize(1);
         public virtual int layoutPriority => 0;
 
-        // Active RectTransform children that no LayoutElement asks to ignore.
+        // Active RectTransform children.
         public virtual void CalculateLayoutInputHorizontal()
         {
             m_RectChildren.Clear();
             foreach (var child in ActiveChildren(rectTransform))
             {
-                if (child is RectTransform rt && !Array.Exists(child.GetComponents<LayoutElement>(), e => e.isActiveAndEnabled && e.ignoreLayout))
+                if (child is RectTransform rt)
                 {
                     m_RectChildren.Add(rt);
                 }
@@ -225,103 +183,59 @@ namespace UnityEngine.UI
             }
         }
 
-        // Along the stacking axis the children's sizes add up with spacing between them; across it
-        // the largest child (plus padding) decides.
-        protected void CalcAlongAxis(int axis, bool isVertical)
+        // Across the stacking axis the largest child (plus padding) decides.
+        protected void CalcAlongAxis(int axis)
         {
             float pad = axis == 0 ? m_Padding.horizontal : m_Padding.vertical;
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
             bool expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            bool stacking = isVertical == (axis == 1);
             float min = pad, preferred = pad, flexible = 0f;
             for (int i = 0; i < rectChildren.Count; i++)
             {
                 ChildSizes(rectChildren[i], axis, control, expand, out float cMin, out float cPref, out float cFlex);
-                if (stacking)
-                {
-                    float gap = i > 0 ? m_Spacing : 0f;
-                    min += cMin + gap;
-                    preferred += cPref + gap;
-                    flexible += cFlex;
-                }
-                else
-                {
-                    min = Mathf.Max(min, cMin + pad);
-                    preferred = Mathf.Max(preferred, cPref + pad);
-                    flexible = Mathf.Max(flexible, cFlex);
-                }
+                min = Mathf.Max(min, cMin + pad);
+                preferred = Mathf.Max(preferred, cPref + pad);
+                flexible = Mathf.Max(flexible, cFlex);
             }
             SetLayoutInputForAxis(min, Mathf.Max(min, preferred), flexible, axis);
         }
 
-        protected void SetChildrenAlongAxis(int axis, bool isVertical)
+        // Across the stacking axis each child fills the inner space up to its preferred size (all of
+        // it when flexible).
+        protected void SetChildrenAlongAxis(int axis)
         {
             float size = rectTransform.rect.size[axis];
             float pad = axis == 0 ? m_Padding.horizontal : m_Padding.vertical;
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
             bool expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
             float align = GetAlignmentOnAxis(axis);
-            bool stacking = isVertical == (axis == 1);
-            if (!stacking)
-            {
-                // Each child fills the inner space up to its preferred size (all of it when flexible).
-                float inner = size - pad;
-                foreach (var child in rectChildren)
-                {
-                    ChildSizes(child, axis, control, expand, out float cMin, out float cPref, out float cFlex);
-                    float space = Mathf.Clamp(inner, cMin, cFlex > 0f ? size : cPref);
-                    float start = GetStartOffset(axis, space);
-                    if (control)
-                    {
-                        SetChildAlongAxis(child, axis, start, space);
-                    }
-                    else
-                    {
-                        SetChildAlongAxis(child, axis, start + (space - child.sizeDelta[axis]) * align);
-                    }
-                }
-                return;
-            }
-
-            float totalMin = GetTotalMinSize(axis), totalPref = GetTotalPreferredSize(axis), totalFlex = GetTotalFlexibleSize(axis);
-            float pos = axis == 0 ? m_Padding.left : m_Padding.top;
-            if (totalFlex == 0f && totalPref < size)
-            {
-                pos = GetStartOffset(axis, totalPref - pad);
-            }
-            // Between min and preferred sizes when space is short; surplus goes to flexible children.
-            float t = totalMin != totalPref ? Mathf.Clamp01((size - totalMin) / (totalPref - totalMin)) : 0f;
-            float perFlex = size > totalPref && totalFlex > 0f ? (size - totalPref) / totalFlex : 0f;
+            float inner = size - pad;
             foreach (var child in rectChildren)
             {
                 ChildSizes(child, axis, control, expand, out float cMin, out float cPref, out float cFlex);
-                float childSize = Mathf.Lerp(cMin, cPref, t) + cFlex * perFlex;
+                float space = Mathf.Clamp(inner, cMin, cFlex > 0f ? size : cPref);
+                float start = GetStartOffset(axis, space);
                 if (control)
                 {
-                    SetChildAlongAxis(child, axis, pos, childSize);
+                    SetChildAlongAxis(child, axis, start, space);
                 }
                 else
                 {
-                    SetChildAlongAxis(child, axis, pos + (childSize - child.sizeDelta[axis]) * align);
+                    SetChildAlongAxis(child, axis, start + (space - child.sizeDelta[axis]) * align);
                 }
-                pos += childSize + m_Spacing;
             }
         }
     }
 
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    public abstract class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         public override void CalculateLayoutInputHorizontal()
         {
             base.CalculateLayoutInputHorizontal();
-            CalcAlongAxis(0, true);
+            CalcAlongAxis(0);
         }
 
-        public override void CalculateLayoutInputVertical() => CalcAlongAxis(1, true);
-
-        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0, true);
-
-        public override void SetLayoutVertical() => SetChildrenAlongAxis(1, true);
+        public override void SetLayoutHorizontal() => SetChildrenAlongAxis(0);
     }
 
     public static class LayoutUtility

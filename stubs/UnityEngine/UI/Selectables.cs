@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+    public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
 
@@ -14,15 +14,6 @@ namespace UnityEngine.UI
 
         // Own flag and every CanvasGroup up the chain (until one ignores its parents).
         public virtual bool IsInteractable() => m_Interactable && CanvasGroup.All(transform, g => g.interactable);
-
-        // Press states only change the look in Unity; nothing is drawn here.
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-        }
     }
 
     public class Button : Selectable, IPointerClickHandler

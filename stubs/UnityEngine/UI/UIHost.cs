@@ -28,7 +28,6 @@ namespace UnityEngine.UI
                 dirtyGraphics.Clear();
                 layoutGroups.Clear();
                 Canvas.ResetAll();
-                EventSystem.current = null;
             };
         }
 
@@ -105,7 +104,7 @@ namespace UnityEngine
     public static partial class EngineHost
     {
         // Adds a persistent call as a scene file would hold it: target's public method, with a fixed
-        // argument (int, float, string, bool or Object), none, or the event's own argument (arg null).
+        // argument (int or bool) or none.
         public static void Wire(UnityEventBase ev, Object target, string method, object arg = null)
         {
             var call = new PersistentCall { m_Target = target, m_MethodName = method };
@@ -113,35 +112,19 @@ namespace UnityEngine
             {
                 case null:
                     call.m_Mode = PersistentListenerMode.Void;
-                    if (call.Find(ev.ArgTypes) == null && ev.ArgTypes.Length > 0)
-                    {
-                        call.m_Mode = PersistentListenerMode.EventDefined;
-                    }
                     break;
                 case int i:
                     call.m_Mode = PersistentListenerMode.Int;
                     call.m_IntArgument = i;
                     break;
-                case float f:
-                    call.m_Mode = PersistentListenerMode.Float;
-                    call.m_FloatArgument = f;
-                    break;
-                case string s:
-                    call.m_Mode = PersistentListenerMode.String;
-                    call.m_StringArgument = s;
-                    break;
                 case bool b:
                     call.m_Mode = PersistentListenerMode.Bool;
                     call.m_BoolArgument = b;
                     break;
-                case Object o:
-                    call.m_Mode = PersistentListenerMode.Object;
-                    call.m_ObjectArgument = o;
-                    break;
                 default:
                     throw new ArgumentException("Unsupported persistent argument type: " + arg.GetType().Name);
             }
-            if (call.Find(ev.ArgTypes) == null)
+            if (call.Find() == null)
             {
                 throw new ArgumentException("No public method " + method + " on " + target + " for that argument");
             }
@@ -164,18 +147,9 @@ namespace UnityEngine
             {
                 return false;
             }
-            var t = go.transform;
-            var at = t is RectTransform rt ? rt.TransformPoint(rt.rect.center) : t.position;
-            var data = new PointerEventData(EventSystem.current)
+            var data = new PointerEventData
             {
                 button = PointerEventData.InputButton.Left,
-                position = at,
-                pressPosition = at,
-                clickCount = 1,
-                clickTime = Time.unscaledTime,
-                eligibleForClick = true,
-                pointerPress = go,
-                pointerEnter = go,
             };
             // Each handler runs on its own, as the event system does: an exception is logged, not thrown.
             foreach (var h in Handlers<IPointerDownHandler>(go))

@@ -15,7 +15,6 @@ namespace UnityEngine
         [SerializeField] float m_Depth;
         [SerializeField] int m_CullingMask = -1;
         [SerializeField] RenderTexture m_TargetTexture;
-        float m_Aspect = -1f;
 
         static Camera()
         {
@@ -36,11 +35,10 @@ namespace UnityEngine
         public int pixelWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
         public int pixelHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
 
-        /// <summary>Width over height of the pixel size unless set.</summary>
+        /// <summary>Width over height of the pixel size.</summary>
         public float aspect
         {
-            get { return m_Aspect > 0f ? m_Aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
-            set { m_Aspect = value; }
+            get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; }
         }
 
         /// <summary>Half the view's width and height at the given distance along forward.</summary>
@@ -105,7 +103,6 @@ namespace UnityEngine
             m_Depth = other.m_Depth;
             m_CullingMask = other.m_CullingMask;
             m_TargetTexture = other.m_TargetTexture;
-            m_Aspect = other.m_Aspect;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;
         }

@@ -10,16 +10,15 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        static readonly Vector2 defaultGravity = new Vector2(0f, -9.81f);
         static Dictionary<(int, int), (Collider2D, Collider2D)> contacts = new Dictionary<(int, int), (Collider2D, Collider2D)>();
 
         static Physics2D()
         {
             EngineHost.PhysicsHook += Step;
-            EngineHost.ResetHook += () => { contacts.Clear(); gravity = defaultGravity; };
+            EngineHost.ResetHook += () => contacts.Clear();
         }
 
-        public static Vector2 gravity { get; set; } = defaultGravity;
+        public static Vector2 gravity { get; } = new Vector2(0f, -9.81f);
 
         /// <summary>Touching this type runs the static constructor that hooks the physics step.</summary>
         internal static void Init() { }
@@ -121,7 +120,6 @@ namespace UnityEngine
         [SerializeField] RigidbodyType2D m_BodyType;
         [SerializeField] bool m_Simulated = true;
         [SerializeField] float m_GravityScale = 1f;
-        [SerializeField] float m_Drag;
         Vector2 m_Velocity;
         float m_AngularVelocity;
         Vector2? pendingMove;
@@ -142,14 +140,13 @@ namespace UnityEngine
         /// <summary>Applied at the next physics step.</summary>
         public void MovePosition(Vector2 target) { pendingMove = target; }
 
-        /// <summary>One fixed step: gravity and linear drag for dynamic bodies, then the move.</summary>
+        /// <summary>One fixed step: gravity for dynamic bodies, then the move.</summary>
         internal void Integrate(float dt)
         {
             if (!m_Simulated || m_BodyType == RigidbodyType2D.Static) return;
             if (m_BodyType == RigidbodyType2D.Dynamic)
             {
                 m_Velocity += Physics2D.gravity * (m_GravityScale * dt);
-                m_Velocity *= 1f / (1f + m_Drag * dt);
             }
             var p = transform.position;
             var next = pendingMove ?? new Vector2(p.x, p.y) + m_Velocity * dt;
@@ -220,47 +217,34 @@ namespace UnityEngine
 
     public sealed class PolygonCollider2D : Collider2D
     {
-        [SerializeField] List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
+        [SerializeField] Vector2[] m_Points = new Vector2[0];
 
-        public int pathCount
+        public Vector2[] points
         {
-            get { return m_Paths.Count; }
-            set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); if (m_Paths.Count > value) m_Paths.RemoveRange(value, m_Paths.Count - value); }
-        }
-
-        public Vector2[] points { get { return GetPath(0); } set { SetPath(0, value); } }
-
-        public Vector2[] GetPath(int index) { return (Vector2[])m_Paths[index].Clone(); }
-
-        public void SetPath(int index, Vector2[] path)
-        {
-            if (index >= pathCount) pathCount = index + 1;
-            m_Paths[index] = path != null ? (Vector2[])path.Clone() : new Vector2[0];
+            get { return (Vector2[])m_Points.Clone(); }
+            set { m_Points = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
         }
 
         /// <summary>For pairs the polygon counts as its world bounds.</summary>
         internal override Shape2D Shape()
         {
-            var pts = m_Paths.SelectMany(p => p).Select(p => (Vector2)transform.TransformPoint(p + offset)).ToList();
+            var pts = m_Points.Select(p => (Vector2)transform.TransformPoint(p + offset)).ToList();
             if (pts.Count == 0) return Shape2D.Box(WorldCenter, Vector2.zero, Vector2.zero);
             var min = pts.Aggregate(Vector2.Min);
             var max = pts.Aggregate(Vector2.Max);
             return Shape2D.Box((min + max) * 0.5f, new Vector2((max.x - min.x) * 0.5f, 0f), new Vector2(0f, (max.y - min.y) * 0.5f));
         }
 
-        /// <summary>Even-odd rule over every path.</summary>
+        /// <summary>Even-odd rule.</summary>
         internal override bool Contains(Vector2 point)
         {
             var p = ToLocal(point);
             bool inside = false;
-            foreach (var path in m_Paths)
+            for (int i = 0, j = m_Points.Length - 1; i < m_Points.Length; j = i++)
             {
-                for (int i = 0, j = path.Length - 1; i < path.Length; j = i++)
-                {
-                    var a = path[i];
-                    var b = path[j];
-                    if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x) inside = !inside;
-                }
+                var a = m_Points[i];
+                var b = m_Points[j];
+                if ((a.y > p.y) != (b.y > p.y) && p.x < (b.x - a.x) * (p.y - a.y) / (b.y - a.y) + a.x) inside = !inside;
             }
             return inside;
         }

@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-
     /// <summary>Named shader properties: colours, vectors and floats as Vector4, plus textures.</summary>
     internal sealed class PropertyStore
     {
@@ -343,17 +341,15 @@ namespace UnityEngine
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Vector2 m_Size;
-        [SerializeField] SpriteDrawMode m_DrawMode;
-        [SerializeField] bool m_FlipX, m_FlipY;
 
-        /// <summary>In Simple mode the size follows the sprite.</summary>
+        /// <summary>The size follows the sprite.</summary>
         public Sprite sprite
         {
             get { return m_Sprite; }
             set
             {
                 m_Sprite = value;
-                if (value != null && m_DrawMode == SpriteDrawMode.Simple) m_Size = value.bounds.size;
+                if (value != null) m_Size = value.bounds.size;
             }
         }
 
@@ -362,26 +358,7 @@ namespace UnityEngine
 
         internal override Bounds LocalBox
         {
-            get
-            {
-                Bounds b;
-                if (m_DrawMode != SpriteDrawMode.Simple)
-                {
-                    // Sliced and tiled sprites stretch to size around the sprite's pivot.
-                    var pivot = new Vector2(0.5f, 0.5f);
-                    if (m_Sprite != null && m_Sprite.rect.width > 0f && m_Sprite.rect.height > 0f)
-                        pivot = new Vector2(m_Sprite.pivot.x / m_Sprite.rect.width, m_Sprite.pivot.y / m_Sprite.rect.height);
-                    b = new Bounds(new Vector3((0.5f - pivot.x) * m_Size.x, (0.5f - pivot.y) * m_Size.y, 0f),
-                        new Vector3(m_Size.x, m_Size.y, 0.2f));
-                }
-                else if (m_Sprite != null) b = m_Sprite.bounds;
-                else return base.LocalBox;
-                var c = b.center;
-                if (m_FlipX) c.x = -c.x;
-                if (m_FlipY) c.y = -c.y;
-                b.center = c;
-                return b;
-            }
+            get { return m_Sprite != null ? m_Sprite.bounds : base.LocalBox; }
         }
     }
 }
