@@ -155,11 +155,6 @@ public static partial class Host
         Set(popup, "easingOpen", Ease.OutBack);
         Set(popup, "easingClose", Ease.InBack);
         Set(ui, "buttonPopup", popup);
-        var notifications = Ui<UINotificationSwitch>("NotificationSwitch", settings);
-        Set(notifications, "labelState", Label("State", notifications));
-        Set(notifications, "textOn", "NotifyOn");
-        Set(notifications, "textOff", "NotifyOff");
-        Button("Notifications", notifications, notifications, "ButtonSwitch");
         Button("CloseSettings", settings, settings, "ShowPanel", false).gameObject.AddComponent<UIBackButton>();
 
         var store = StorePanel(canvas, quests.gameObject);

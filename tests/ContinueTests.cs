@@ -26,11 +26,14 @@ public class ContinueTests : HostTest
         EngineHost.Run(0.5f);
     }
 
+    /// <summary>A lost game leaves the player hanging from the balloon in the menu, no level won.</summary>
     void AssertLostToTheMenu()
     {
-        EngineHost.Run(3f);
+        int won = App.PlayerData.levelsWon.Value;
+        EngineHost.Run(4f);
         Assert.Equal("StartMenu", SceneManager.GetActiveScene().name);
-        Assert.True(App.GetParameter("DidPlayerLose", false) || StartMenu.Instance.Player.GetComponentInParent<Balloon>() != null);
+        Assert.Equal(won, App.PlayerData.levelsWon.Value);
+        Assert.Equal("balloonHang", StartMenu.Instance.Player.SpineSprite.AnimationState.GetCurrent(0).Animation.Name);
     }
 
     [Fact]

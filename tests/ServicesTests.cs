@@ -71,11 +71,8 @@ public class ServicesTests : HostTest
         Assert.Equal(("Oil is waiting", 86400), (reminder.Title, reminder.IntervalSeconds));
         Assert.Contains(reminder.Text, new[] { "1 more levels in the desert to unlock the tower", "Mission 2: 1/2 levels won" });
 
-        Tap("Settings");
-        Tap("Notifications");
-        Assert.Contains("Notifications: off", Screen);
+        App.PlayerData.notifications.Value = false;
         Assert.Empty(NotificationsHost.Scheduled);
-        Assert.False(new EasySaveAdapter().Values.notifications);
     }
 
     [Fact]
@@ -84,9 +81,8 @@ public class ServicesTests : HostTest
         App.PlayerData.levelsWon.Value = 5;
         App.DataSave();
         Start();
-        Tap("Settings");
-        Tap("Notifications");
-        Tap("Notifications");
+        App.PlayerData.notifications.Value = false;
+        App.PlayerData.notifications.Value = true;
         Assert.Empty(NotificationsHost.Scheduled);
     }
 
