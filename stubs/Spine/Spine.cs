@@ -1,6 +1,6 @@
 // Plain stand-in for Spine's runtime: skeleton data with named animations (duration and timed
-// events) and an AnimationState that plays them on tracks (set and queue, time scales, Start, End,
-// Complete and Event callbacks). Nothing is posed or drawn.
+// events) and an AnimationState that plays them on tracks (set and queue, time scales, Complete
+// and Event callbacks). Nothing is posed or drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,8 +15,6 @@ namespace Spine
         }
 
         public string Name { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
         public string String { get; set; } = "";
         public override string ToString() => Name;
     }
@@ -27,15 +25,11 @@ namespace Spine
         {
             Data = data ?? throw new ArgumentNullException(nameof(data));
             Time = time;
-            Int = data.Int;
-            Float = data.Float;
             String = data.String;
         }
 
         public EventData Data { get; }
         public float Time { get; }
-        public int Int { get; set; }
-        public float Float { get; set; }
         public string String { get; set; }
         public override string ToString() => Data.Name;
     }
@@ -110,7 +104,6 @@ namespace Spine
         public Animation Animation { get; internal set; }
         /// <summary>The entry queued to play after this one.</summary>
         public TrackEntry Next { get; internal set; }
-        public int TrackIndex { get; internal set; }
         public bool Loop { get; set; }
         /// <summary>For a queued entry: the previous entry's track time at which this one starts.</summary>
         public float Delay { get; set; }
@@ -118,11 +111,9 @@ namespace Spine
         public float TrackEnd { get; set; } = float.MaxValue;
         public float TimeScale { get; set; } = 1;
 
-        public event AnimationState.TrackEntryDelegate Start, End, Complete;
+        public event AnimationState.TrackEntryDelegate Complete;
         public event AnimationState.TrackEntryEventDelegate Event;
 
-        internal void OnStart() => Start?.Invoke(this);
-        internal void OnEnd() => End?.Invoke(this);
         internal void OnComplete() => Complete?.Invoke(this);
         internal void OnEvent(Spine.Event e) => Event?.Invoke(this, e);
         public override string ToString() => Animation == null ? "<none>" : Animation.Name;
@@ -146,7 +137,7 @@ namespace Spine
         public AnimationStateData Data { get; }
         public float TimeScale { get; set; } = 1;
 
-        public event TrackEntryDelegate Start, End, Complete;
+        public event TrackEntryDelegate Complete;
         public event TrackEntryEventDelegate Event;
 
         public TrackEntry GetCurrent(int trackIndex)
@@ -167,11 +158,9 @@ namespace Spine
             if (current != null)
             {
                 current.Next = null;
-                QueueEnd(current);
             }
             var entry = NewEntry(trackIndex, animation, loop);
             SetCurrent(trackIndex, entry);
-            Drain();
             return entry;
         }
 
@@ -193,7 +182,6 @@ namespace Spine
             if (last == null)
             {
                 SetCurrent(trackIndex, entry);
-                Drain();
             }
             else
             {
@@ -225,8 +213,6 @@ namespace Spine
             if (current == null) return;
             current.Next = null;
             tracks[trackIndex] = null;
-            QueueEnd(current);
-            Drain();
         }
 
         /// <summary>Advances every track by delta x TimeScale x the entry's TimeScale.</summary>
@@ -248,7 +234,6 @@ namespace Spine
                 if (e.Next == null && e.applied && e.TrackTime >= e.TrackEnd)
                 {
                     tracks[i] = null;
-                    QueueEnd(e);
                     continue;
                 }
                 float target = e.TrackTime + d;
@@ -260,8 +245,6 @@ namespace Spine
                     float over = e.TimeScale == 0 ? 0 : (target - start) / e.TimeScale;
                     n.Delay = 0;
                     tracks[i] = n;
-                    QueueEnd(e);
-                    QueueStart(n);
                     e = n;
                     target = over * n.TimeScale;
                 }
@@ -316,8 +299,6 @@ namespace Spine
             }
         }
 
-        void QueueStart(TrackEntry e) => queue.Add(() => { e.OnStart(); Start?.Invoke(e); });
-        void QueueEnd(TrackEntry e) => queue.Add(() => { e.OnEnd(); End?.Invoke(e); });
         void QueueComplete(TrackEntry e) => queue.Add(() => { e.OnComplete(); Complete?.Invoke(e); });
 
         // Callbacks run after the state has changed; ones raised by a callback join the same pass.
@@ -346,14 +327,13 @@ namespace Spine
         TrackEntry NewEntry(int trackIndex, Animation animation, bool loop)
         {
             if (trackIndex < 0) throw new ArgumentOutOfRangeException(nameof(trackIndex));
-            return new TrackEntry { TrackIndex = trackIndex, Animation = animation, Loop = loop };
+            return new TrackEntry { Animation = animation, Loop = loop };
         }
 
         void SetCurrent(int trackIndex, TrackEntry entry)
         {
             while (tracks.Count <= trackIndex) tracks.Add(null);
             tracks[trackIndex] = entry;
-            QueueStart(entry);
         }
     }
 }

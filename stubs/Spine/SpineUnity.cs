@@ -21,8 +21,6 @@ namespace Spine.Unity
             public float time;
             public string name;
             public string stringValue = "";
-            public int intValue;
-            public float floatValue;
         }
 
         [Serializable]
@@ -54,7 +52,7 @@ namespace Spine.Unity
                         eventData = new EventData(ev.name);
                         data.Events.Add(eventData);
                     }
-                    events.Add(new Event(ev.time, eventData) { String = ev.stringValue ?? "", Int = ev.intValue, Float = ev.floatValue });
+                    events.Add(new Event(ev.time, eventData) { String = ev.stringValue ?? "" });
                 }
                 data.Animations.Add(new Animation(a.name, a.duration, events));
             }

@@ -35,9 +35,6 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
-        public int index;
-        public int lineNumber;
         public bool isVisible;
         public int vertexIndex;
         public int materialReferenceIndex;
@@ -52,14 +49,11 @@ namespace TMPro
     {
         /// <summary>Four per visible character: bottom-left, top-left, top-right, bottom-right.</summary>
         public Vector3[] vertices;
-        public int vertexCount;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
         public int characterCount;
-        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
         public TMP_MeshInfo[] meshInfo = { new TMP_MeshInfo { vertices = new Vector3[0] } };
     }
@@ -99,11 +93,6 @@ namespace TMPro
                 if (defaultFont == null) defaultFont = ScriptableObject.CreateInstance<TMP_FontAsset>();
                 return defaultFont;
             }
-            set
-            {
-                m_fontAsset = value;
-                MarkChanged();
-            }
         }
 
         /// <summary>
@@ -118,7 +107,7 @@ namespace TMPro
             SetAllDirty();
         }
 
-        public TMP_TextInfo textInfo => m_textInfo ?? (m_textInfo = new TMP_TextInfo { textComponent = this });
+        public TMP_TextInfo textInfo => m_textInfo ?? (m_textInfo = new TMP_TextInfo());
 
         /// <summary>Local bounds of the character quads of the last layout.</summary>
         public Bounds bounds => m_bounds;
@@ -146,10 +135,8 @@ namespace TMPro
             var info = textInfo;
             var verts = new Vector3[visible * 4];
             info.characterCount = s.Length;
-            info.lineCount = widths.Count;
             info.characterInfo = new TMP_CharacterInfo[s.Length];
             info.meshInfo[0].vertices = verts;
-            info.meshInfo[0].vertexCount = verts.Length;
 
             float top = r.center.y + widths.Count * h * 0.5f;
             float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
@@ -160,9 +147,6 @@ namespace TMPro
                 float x = r.center.x - widths[line] * w * 0.5f + colOf[i] * w;
                 var ci = new TMP_CharacterInfo
                 {
-                    character = s[i],
-                    index = i,
-                    lineNumber = line,
                     isVisible = !char.IsWhiteSpace(s[i]),
                     vertexIndex = v,
                     baseLine = lineTop - 0.8f * h,

@@ -21,8 +21,7 @@ namespace UniRx
     public enum FrameCountType
     {
         Update,
-        FixedUpdate,
-        EndOfFrame
+        FixedUpdate
     }
 
     /// <summary>Set when the subscription that runs a coroutine is disposed.</summary>
@@ -174,20 +173,12 @@ namespace UniRx
         }
     }
 
-    public interface IReadOnlyReactiveProperty<T> : IObservable<T>
-    {
-    }
-
-    public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
-    {
-    }
-
     /// <summary>
     /// A value that notifies on change. Subscribe pushes the current value at once, then every
     /// distinct new value. The value is a serialized field so it clones and loads with its owner.
     /// </summary>
     [Serializable]
-    public class ReactiveProperty<T> : IReactiveProperty<T>
+    public class ReactiveProperty<T> : IObservable<T>
     {
         [SerializeField]
         T value;

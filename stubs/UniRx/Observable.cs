@@ -13,14 +13,13 @@ namespace UniRx
     /// <summary>Steps per-frame work on the engine hooks; cleared by EngineHost.Reset.</summary>
     internal static class RxLoop
     {
-        static readonly List<Func<bool>>[] lists = { new List<Func<bool>>(), new List<Func<bool>>(), new List<Func<bool>>() };
+        static readonly List<Func<bool>>[] lists = { new List<Func<bool>>(), new List<Func<bool>>() };
         static int generation;
 
         static RxLoop()
         {
             EngineHost.UpdateHook += () => Run(lists[(int)FrameCountType.Update]);
             EngineHost.FixedUpdateHook += () => Run(lists[(int)FrameCountType.FixedUpdate]);
-            EngineHost.RenderHook += () => Run(lists[(int)FrameCountType.EndOfFrame]);
             EngineHost.ResetHook += () =>
             {
                 generation++;

@@ -67,18 +67,7 @@ public static class ES2
 
     public static void Delete(string path)
     {
-        Split(path, out string file, out string tag);
-        string full = FullPath(file);
-        if (tag == null)
-        {
-            File.Delete(full);
-            return;
-        }
-        JsonObject table = Read(file);
-        if (table != null && table.Remove(tag))
-        {
-            File.WriteAllText(full, table.ToJsonString(options));
-        }
+        File.Delete(FullPath(path));
     }
 
     static string FullPath(string file)

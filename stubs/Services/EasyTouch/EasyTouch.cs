@@ -6,10 +6,8 @@ namespace HedgehogTeam.EasyTouch
 {
     public class Gesture
     {
-        public int fingerIndex;
         public Vector2 position;
         public GameObject pickedUIElement;
-        public bool isOverGui;
     }
 
     public class EasyTouch
@@ -38,18 +36,16 @@ namespace HedgehogTeam.EasyTouch
     // events for a finger going down at a screen position, or lifted over a UI element.
     public static class TouchHost
     {
-        public static void TouchStart(Vector2 screenPosition, int fingerIndex = 0)
+        public static void TouchStart(Vector2 screenPosition)
         {
-            EasyTouch.RaiseTouchStart(new Gesture { fingerIndex = fingerIndex, position = screenPosition });
+            EasyTouch.RaiseTouchStart(new Gesture { position = screenPosition });
         }
 
-        public static void UIElementTouchUp(GameObject element, int fingerIndex = 0)
+        public static void UIElementTouchUp(GameObject element)
         {
             EasyTouch.RaiseUIElementTouchUp(new Gesture
             {
-                fingerIndex = fingerIndex,
                 pickedUIElement = element,
-                isOverGui = true,
                 position = element != null ? (Vector2)element.transform.position : Vector2.zero
             });
         }

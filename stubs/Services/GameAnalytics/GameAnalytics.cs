@@ -8,12 +8,7 @@ namespace GameAnalyticsSDK
 {
     public enum GAErrorSeverity
     {
-        Undefined = 0,
-        Debug = 1,
-        Info = 2,
-        Warning = 3,
-        Error = 4,
-        Critical = 5
+        Info = 2
     }
 
     public static class GameAnalytics

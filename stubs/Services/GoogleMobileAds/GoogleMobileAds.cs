@@ -1,5 +1,5 @@
 // Plain stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api), the ad service: loading
-// raises OnAdLoaded (or OnAdFailedToLoad when AdsHost says so) on a later frame; Show raises
+// raises OnAdLoaded (or OnAdFailedToLoad for an empty ad unit id) on a later frame; Show raises
 // opening (and started for the video) at once, then on a later frame rewarded (video only) and
 // closed. After a show the ad is no longer loaded. No ad is displayed.
 using System;
@@ -30,15 +30,12 @@ namespace GoogleMobileAds.Api
 
     public class Reward : EventArgs
     {
-        public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     public class InterstitialAd
     {
         readonly string adUnitId;
         bool loaded;
-        bool destroyed;
 
         public InterstitialAd(string adUnitId)
         {
@@ -52,14 +49,14 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            AdsHost.Load(adUnitId, () => !destroyed, () =>
+            AdsHost.Load(adUnitId, () => true, () =>
             {
                 loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
             }, args => OnAdFailedToLoad?.Invoke(this, args));
         }
 
-        public bool IsLoaded() => loaded && !destroyed;
+        public bool IsLoaded() => loaded;
 
         public void Show()
         {
@@ -70,13 +67,7 @@ namespace GoogleMobileAds.Api
             loaded = false;
             AdsHost.shown.Add(adUnitId);
             OnAdOpening?.Invoke(this, EventArgs.Empty);
-            ServiceQueue.Later(() =>
-            {
-                if (!destroyed)
-                {
-                    OnAdClosed?.Invoke(this, EventArgs.Empty);
-                }
-            });
+            ServiceQueue.Later(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
         }
     }
 
@@ -124,7 +115,6 @@ namespace GoogleMobileAds.Api
             }
             loaded = false;
             AdsHost.shown.Add(adUnitId);
-            bool reward = AdsHost.RewardVideos;
             OnAdOpening?.Invoke(this, EventArgs.Empty);
             OnAdStarted?.Invoke(this, EventArgs.Empty);
             ServiceQueue.Later(() =>
@@ -133,42 +123,28 @@ namespace GoogleMobileAds.Api
                 {
                     return;
                 }
-                if (reward)
-                {
-                    OnAdRewarded?.Invoke(this, new Reward { Type = "Reward", Amount = 1.0 });
-                }
+                OnAdRewarded?.Invoke(this, new Reward());
                 OnAdClosed?.Invoke(this, EventArgs.Empty);
             });
         }
     }
 
-    // Host/test side of the ad service stand-in (not part of the SDK): whether loads fail,
-    // whether watched videos reward, and the ad unit ids of every ad shown.
+    // Host/test side of the ad service stand-in (not part of the SDK): the ad unit ids of every ad
+    // shown.
     public static class AdsHost
     {
         internal static readonly List<string> shown = new List<string>();
 
         static AdsHost()
         {
-            EngineHost.ResetHook += () =>
-            {
-                shown.Clear();
-                LoadsFail = false;
-                RewardVideos = true;
-            };
+            EngineHost.ResetHook += () => shown.Clear();
         }
-
-        // When true, loads answer OnAdFailedToLoad ("No fill").
-        public static bool LoadsFail { get; set; }
-
-        // When false, a shown video closes without OnAdRewarded.
-        public static bool RewardVideos { get; set; } = true;
 
         public static IReadOnlyList<string> Shown => shown;
 
         internal static void Load(string adUnitId, Func<bool> alive, Action loaded, Action<AdFailedToLoadEventArgs> failed)
         {
-            bool fail = LoadsFail || string.IsNullOrEmpty(adUnitId);
+            bool fail = string.IsNullOrEmpty(adUnitId);
             ServiceQueue.Later(() =>
             {
                 if (!alive())
@@ -177,7 +153,7 @@ namespace GoogleMobileAds.Api
                 }
                 if (fail)
                 {
-                    failed(new AdFailedToLoadEventArgs { Message = string.IsNullOrEmpty(adUnitId) ? "Invalid ad unit id" : "No fill" });
+                    failed(new AdFailedToLoadEventArgs { Message = "Invalid ad unit id" });
                 }
                 else
                 {

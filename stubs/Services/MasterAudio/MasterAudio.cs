@@ -8,8 +8,7 @@ namespace DarkTonic.MasterAudio
 {
     public static class MasterAudio
     {
-        public static PlaySoundResult PlaySound(string sType, float volumePercentage = 1f, float? pitch = null,
-            float delaySoundTime = 0f, string variationName = null, bool isChaining = false, bool isSingleSubscribedPlay = false)
+        public static PlaySoundResult PlaySound(string sType, float volumePercentage = 1f, float? pitch = null)
         {
             if (string.IsNullOrEmpty(sType) || !AudioHost.groups.Contains(sType))
             {

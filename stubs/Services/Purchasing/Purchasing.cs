@@ -4,7 +4,6 @@
 // BillingHost.ApproveNextPurchase() makes the next purchase succeed. The device is taken to be an
 // Android phone, so a product's store-specific id is its Google Play id when it has one.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine.Purchasing.Extension;
@@ -33,21 +32,14 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
         ExistingPurchasePending,
-        ProductUnavailable,
-        SignatureInvalid,
-        UserCancelled,
-        PaymentDeclined,
-        DuplicateTransaction,
-        Unknown
+        PaymentDeclined
     }
 
     public enum InitializationFailureReason
     {
         PurchasingUnavailable,
-        NoProductsAvailable,
-        AppNotKnown
+        NoProductsAvailable
     }
 
     public class GooglePlay
@@ -70,7 +62,7 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    public class IDs : IEnumerable<KeyValuePair<string, string>>
+    public class IDs
     {
         readonly Dictionary<string, string> byStore = new Dictionary<string, string>();
 
@@ -83,10 +75,6 @@ namespace UnityEngine.Purchasing
         }
 
         internal string For(string store) => byStore.TryGetValue(store, out string id) ? id : null;
-
-        public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => byStore.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class ConfigurationBuilder
@@ -127,18 +115,14 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice)
         {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
 
         public string localizedPriceString { get; }
-        public string localizedTitle { get; }
-        public string localizedDescription { get; }
         public string isoCurrencyCode { get; }
         public decimal localizedPrice { get; }
     }
@@ -149,12 +133,10 @@ namespace UnityEngine.Purchasing
         {
             this.definition = definition;
             this.metadata = metadata;
-            availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
-        public bool availableToPurchase { get; }
         public bool hasReceipt => !string.IsNullOrEmpty(receipt);
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
@@ -265,7 +247,7 @@ namespace UnityEngine.Purchasing
     // approval of the next purchase.
     public static class BillingHost
     {
-        static readonly Dictionary<string, (decimal price, string iso)> prices = new Dictionary<string, (decimal, string)>();
+        static readonly Dictionary<string, (string text, decimal price, string iso)> prices = new Dictionary<string, (string, decimal, string)>();
         internal static bool approveNext;
         internal static int transactions;
 
@@ -283,10 +265,11 @@ namespace UnityEngine.Purchasing
         // When true, the next Initialize answers OnInitializeFailed(PurchasingUnavailable).
         public static bool InitializeFails { get; set; }
 
-        // Price of a product (by product id) reported from the next Initialize; unset = 0.99 USD.
-        public static void SetPrice(string productId, decimal price, string isoCurrencyCode)
+        // Price of a product (by product id) reported from the next Initialize: the store's localized
+        // price string, the price and its currency; unset = "$0.99", 0.99 USD.
+        public static void SetPrice(string productId, string priceString, decimal price, string isoCurrencyCode)
         {
-            prices[productId] = (price, isoCurrencyCode);
+            prices[productId] = (priceString, price, isoCurrencyCode);
         }
 
         // Makes the next purchase succeed (ProcessPurchase with a receipt and a transaction id).
@@ -299,40 +282,10 @@ namespace UnityEngine.Purchasing
         {
             if (!prices.TryGetValue(definition.id, out var p))
             {
-                p = (0.99m, "USD");
+                p = ("$0.99", 0.99m, "USD");
             }
-            var metadata = new ProductMetadata(FormatPrice(p.price, p.iso), definition.id, string.Empty, p.iso, p.price);
+            var metadata = new ProductMetadata(p.text, p.iso, p.price);
             return new Product(definition, metadata);
-        }
-
-        // The store's localized price string: the price in the currency format of a culture that
-        // uses that currency (preferring English), else "<ISO> 0.00".
-        static string FormatPrice(decimal price, string iso)
-        {
-            CultureInfo best = null;
-            foreach (var culture in CultureInfo.GetCultures(CultureTypes.SpecificCultures))
-            {
-                RegionInfo region;
-                try
-                {
-                    region = new RegionInfo(culture.Name);
-                }
-                catch (ArgumentException)
-                {
-                    continue;
-                }
-                if (region.ISOCurrencySymbol != iso)
-                {
-                    continue;
-                }
-                if (best == null || (culture.TwoLetterISOLanguageName == "en" && best.TwoLetterISOLanguageName != "en"))
-                {
-                    best = culture;
-                }
-            }
-            return best != null
-                ? price.ToString("C", best)
-                : iso + " " + price.ToString("0.00", CultureInfo.InvariantCulture);
         }
     }
 }

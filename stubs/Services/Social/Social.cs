@@ -56,7 +56,6 @@ namespace GooglePlayGames
         public string id { get; set; }
         public double percentCompleted { get; set; }
         public bool completed => percentCompleted >= 100.0;
-        public DateTime lastReportedDate { get; internal set; }
     }
 
     public class PlayGamesLocalUser : ILocalUser
@@ -108,8 +107,7 @@ namespace GooglePlayGames
                     list.Add(new PlayGamesAchievement
                     {
                         id = known.id,
-                        percentCompleted = known.percentCompleted,
-                        lastReportedDate = known.lastReportedDate
+                        percentCompleted = known.percentCompleted
                     });
                 }
             }
@@ -124,7 +122,6 @@ namespace GooglePlayGames
             if (ok)
             {
                 entry.percentCompleted = Math.Max(entry.percentCompleted, Math.Min(progress, 100.0));
-                entry.lastReportedDate = DateTime.Now;
             }
             ServiceQueue.Later(() => callback?.Invoke(ok));
         }
@@ -170,9 +167,6 @@ namespace GooglePlayGames
                 }
             }
         }
-
-        // Recorded progress of a known achievement (0 to 100), or -1 for an unknown id.
-        public static double Progress(string id) => achievements.TryGetValue(id, out var a) ? a.percentCompleted : -1.0;
 
         public static bool IsCompleted(string id) => achievements.TryGetValue(id, out var a) && a.completed;
 

@@ -60,29 +60,25 @@ namespace UTNotifications
                 return;
             }
             CancelNotification(id);
-            scheduled.Add(new ScheduledNotification(id, triggerDateTime, intervalSeconds, title, text, badgeNumber));
+            scheduled.Add(new ScheduledNotification(id, intervalSeconds, title, text));
         }
     }
 
     // A notification as recorded by the stand-in (not a type of the real library).
     public class ScheduledNotification
     {
-        internal ScheduledNotification(int id, DateTime time, int intervalSeconds, string title, string text, int badgeNumber)
+        internal ScheduledNotification(int id, int intervalSeconds, string title, string text)
         {
             Id = id;
-            Time = time;
             IntervalSeconds = intervalSeconds;
             Title = title;
             Text = text;
-            BadgeNumber = badgeNumber;
         }
 
         public int Id { get; }
-        public DateTime Time { get; }
         public int IntervalSeconds { get; }
         public string Title { get; }
         public string Text { get; }
-        public int BadgeNumber { get; }
     }
 
     // Host/test side of the notifications stand-in (not part of the real library).

@@ -177,7 +177,7 @@ namespace UnityToolbag.TextSource
         }
     }
 
-    // Sets the text of the TMP_Text or UI.Text on its object from the text table.
+    // Sets the text of the TMP_Text on its object from the text table.
     public class TextSourceField : MonoBehaviour
     {
         [SerializeField]
@@ -194,12 +194,6 @@ namespace UnityToolbag.TextSource
             if (tmp != null)
             {
                 tmp.text = TextSource.Instance.GetText(textId, tmp.text);
-                return;
-            }
-            var label = GetComponent<UnityEngine.UI.Text>();
-            if (label != null)
-            {
-                label.text = TextSource.Instance.GetText(textId, label.text);
             }
         }
     }

@@ -10,9 +10,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
-    public enum ParticleSystemCustomData { Custom1 = 0, Custom2 = 1 }
-
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+    public enum ParticleSystemCustomData { Custom1 = 0 }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
@@ -23,18 +21,11 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            [SerializeField] ParticleSystemCurveMode m_Mode;
-            [SerializeField] float m_ConstantMin, m_ConstantMax;
+            [SerializeField] float m_ConstantMax;
 
             public MinMaxCurve(float constant) : this() { m_ConstantMax = constant; }
 
             public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-
-            /// <summary>One value: the constant, or a random pick between the two constants.</summary>
-            internal float Sample()
-            {
-                return m_Mode == ParticleSystemCurveMode.TwoConstants ? Random.Range(m_ConstantMin, m_ConstantMax) : m_ConstantMax;
-            }
 
             public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
@@ -47,7 +38,6 @@ namespace UnityEngine
             public float angularVelocity { get; set; }
             public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
-            public float startSize { get; set; }
         }
 
         public struct MainModule
@@ -81,15 +71,12 @@ namespace UnityEngine
         [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] MinMaxCurve m_StartSpeed = 5f;
         [SerializeField] MinMaxCurve m_StartLifetime = 5f;
-        [SerializeField] MinMaxCurve m_StartSize = 1f;
         [SerializeField] MinMaxCurve m_GravityModifier = 0f;
         [SerializeField] int m_MaxParticles = 1000;
-        [SerializeField] bool m_EmissionEnabled = true;
         [SerializeField] MinMaxCurve m_RateOverTime = 10f;
 
         readonly List<Particle> particles = new List<Particle>();
         readonly List<Vector4> custom1 = new List<Vector4>();
-        readonly List<Vector4> custom2 = new List<Vector4>();
         bool playing, emitting;
         float m_Time, toEmit;
 
@@ -136,7 +123,6 @@ namespace UnityEngine
         {
             particles.Clear();
             custom1.Clear();
-            custom2.Clear();
         }
 
         /// <summary>Copies min(array length, count) particles; returns how many were copied.</summary>
@@ -147,23 +133,17 @@ namespace UnityEngine
             return n;
         }
 
-        List<Vector4> Stream(ParticleSystemCustomData stream)
-        {
-            return stream == ParticleSystemCustomData.Custom2 ? custom2 : custom1;
-        }
-
         /// <summary>Fills the list with one value per live particle.</summary>
         public int GetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex)
         {
             customData.Clear();
-            customData.AddRange(Stream(streamIndex));
+            customData.AddRange(custom1);
             return customData.Count;
         }
 
         public void SetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex)
         {
-            var data = Stream(streamIndex);
-            for (int i = 0; i < data.Count && i < customData.Count; i++) data[i] = customData[i];
+            for (int i = 0; i < custom1.Count && i < customData.Count; i++) custom1[i] = customData[i];
         }
 
         void Simulate(float dt)
@@ -180,7 +160,6 @@ namespace UnityEngine
                 {
                     particles.RemoveAt(i);
                     custom1.RemoveAt(i);
-                    custom2.RemoveAt(i);
                     continue;
                 }
                 p.velocity += g * dt;
@@ -197,13 +176,10 @@ namespace UnityEngine
                     if (m_Loop) m_Time = m_Duration > 0f ? m_Time % m_Duration : 0f;
                     else { emitTime = Mathf.Max(0f, dt - (m_Time - m_Duration)); m_Time = m_Duration; emitting = false; }
                 }
-                if (m_EmissionEnabled)
-                {
-                    toEmit += m_RateOverTime.constant * emitTime;
-                    int count = Mathf.FloorToInt(toEmit);
-                    toEmit -= count;
-                    for (int i = 0; i < count && particles.Count < m_MaxParticles; i++) Emit();
-                }
+                toEmit += m_RateOverTime.constant * emitTime;
+                int count = Mathf.FloorToInt(toEmit);
+                toEmit -= count;
+                for (int i = 0; i < count && particles.Count < m_MaxParticles; i++) Emit();
             }
             else if (particles.Count == 0)
             {
@@ -213,17 +189,15 @@ namespace UnityEngine
 
         void Emit()
         {
-            float life = m_StartLifetime.Sample();
+            float life = m_StartLifetime.constant;
             particles.Add(new Particle
             {
                 position = transform.position,
-                velocity = transform.up * m_StartSpeed.Sample(),
+                velocity = transform.up * m_StartSpeed.constant,
                 remainingLifetime = life,
-                startLifetime = life,
-                startSize = m_StartSize.Sample()
+                startLifetime = life
             });
             custom1.Add(Vector4.zero);
-            custom2.Add(Vector4.zero);
         }
     }
 }
