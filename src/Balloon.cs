@@ -345,7 +345,7 @@ namespace Brinonor.OilHunt2
                 DOTween.To(() => oilDisplay.FillAmount, (fill) => oilDisplay.FillAmount = fill, 1, time).SetEase(Ease.Linear).SetDelay(oilDepositDelay).OnComplete(
                                                                                                                      () =>
                                                                                                                      {
-                                                                                                                         oilDeposit.gameObject.SetActive(true);
+                                                                                                                         oilDeposit.gameObject.SetActive(false);
                                                                                                                      }
                                                                                                                      ).PlayForward();
             }

@@ -66,9 +66,7 @@ namespace Brinonor.OilHunt2
             {
                 string pannerName = string.Format("Panner {0}", layerId);
                 int layerAdjId = layerId - 1;
-                // With no layers the loop stops at once, so the main panner is built only when
-                // layers exist.
-                if (ld.Layers == null || layerAdjId >= ld.Layers.Count)
+                if (ld.Layers != null && layerAdjId >= ld.Layers.Count)
                     break;
 
                 List<LevelBlock> blocks = null;

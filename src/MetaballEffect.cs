@@ -86,6 +86,7 @@ namespace Brinonor.OilHunt2
             if (!shader || !shader.isSupported)
             {
                 enabled = false;
+                return;
             }
 
             targetCam = GetComponent<Camera>();
@@ -191,6 +192,7 @@ namespace Brinonor.OilHunt2
                     {
                         DestroyImmediate(rl.renderer.gameObject);
                     }
+                    if (rl.texture != null) RenderTexture.ReleaseTemporary(rl.texture);
                 }
 
                 layerRenders = null;
@@ -241,10 +243,9 @@ namespace Brinonor.OilHunt2
 
                 renderLayer.renderer.transform.position = renderCenter;
 
-                // Temporary textures are released right after setting the property block, so the
-                // shader relies on the texture still being valid when the quad draws in this
-                // frame.
-                var rt = RenderTexture.GetTemporary(renderWidth, renderHeight, 0);
+                // Each layer keeps its texture until its next render, so the quads draw their own.
+                if (renderLayer.texture != null) RenderTexture.ReleaseTemporary(renderLayer.texture);
+                var rt = renderLayer.texture = RenderTexture.GetTemporary(renderWidth, renderHeight, 0);
                 camEffect.targetTexture = rt;
                 camEffect.cullingMask = (int)layer.cullingMask;
                 camEffect.Render();
@@ -254,7 +255,6 @@ namespace Brinonor.OilHunt2
                 renderLayer.renderer.SetPropertyBlock(props);
 
                 camEffect.targetTexture = null;
-                RenderTexture.ReleaseTemporary(rt);
             }        
         }
 
@@ -269,6 +269,7 @@ namespace Brinonor.OilHunt2
         protected class LayerRender
         {
             public MeshRenderer renderer;
+            public RenderTexture texture;
         }
     }
 }

@@ -81,8 +81,8 @@ namespace Brinonor.OilHunt2
 
         /// <summary>
         /// Caches transforms and sprite sizes and stacks mid on top of bottom. Returns false when
-        /// top, mid or bottom is unassigned, and callers then skip the layout. It runs on every
-        /// SetHeight.
+        /// top, mid or bottom is unassigned, and callers then skip the layout. SetHeight runs it
+        /// until it succeeds.
         /// </summary>
         private bool Setup()
         {
@@ -142,7 +142,7 @@ namespace Brinonor.OilHunt2
         private void SetHeight(float height)
         {
             strawHeight = height;
-            if (!Setup()) return;
+            if (strawT == null && !Setup()) return;
 
             // Mid takes the rest of the height. Example: height 5, top 1, bottom 0.5 gives a mid
             // of 3.5 with top at y 4. A height below top plus bottom makes midScale negative.

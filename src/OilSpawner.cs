@@ -188,7 +188,7 @@ namespace Brinonor.OilHunt2
                     data.y = 0;
 
                     // When the pool is empty, the first live blob is recycled. Its hide event puts
-                    // it back into the pool, and the explicit Enqueue adds it again.
+                    // it back into the pool.
                     if (pool.Count == 0)
                     {
                         for (int o = 0; o < physicsOil.Count; o++)
@@ -198,7 +198,6 @@ namespace Brinonor.OilHunt2
 
                             oilP.transform.localScale = prefabOil.transform.localScale;
                             oilP.HideParticle();
-                            pool.Enqueue(oilP);
                             break;
                         }
                     }
@@ -235,7 +234,7 @@ namespace Brinonor.OilHunt2
                             || particle.startLifetime - particle.remainingLifetime > releaseTime
                             || particle.velocity.y < 0f;
 
-                        if (expired)
+                        if (expired && data.y < 1)
                         {
                             OilFalling = true;
                             oilBlob.Body.velocity = particle.velocity;
@@ -301,6 +300,7 @@ namespace Brinonor.OilHunt2
                 return;
             }
             particle.OnHide -= HandleParticleHide;
+            particle.OnFloorHit -= HandleParticleHitFloor;
 
             physicsOil[i - 1] = null;
             pool.Enqueue(particle);

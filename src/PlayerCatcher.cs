@@ -539,9 +539,9 @@ namespace Brinonor.OilHunt2
                 }
             }
 
-            // Speeds inside the dead zone snap to zero so tiny drift does not count as movement or
-            // play a run animation.
-            if ((Mathf.Abs(newMoveSpeed) <= animIsMoveSpeed))
+            // While braking, speeds inside the dead zone snap to zero so tiny drift does not count
+            // as movement or play a run animation.
+            if (isStopping && (Mathf.Abs(newMoveSpeed) <= animIsMoveSpeed))
             {
                 newMoveSpeed = 0f;
             }

@@ -10,7 +10,8 @@ namespace Brinonor.OilHunt2 {
     /// Shared across all back buttons; the most recently enabled one is on top and alone reacts to
     /// Escape.
     /// </summary>
-    private static readonly Stack<UIBackButton> stack = new Stack<UIBackButton>();
+    private static readonly List<UIBackButton> stack = new List<UIBackButton>();
+    private static int handledFrame = -1;
     Button target;
     [SerializeField] protected UnityEvent action;
 
@@ -21,13 +22,12 @@ namespace Brinonor.OilHunt2 {
 
     private void OnEnable()
     {
-      stack.Push(this);
+      stack.Add(this);
     }
 
     private void OnDisable()
     {
-      // Pops whatever is on top, so buttons are expected to disable in reverse order of enabling.
-      stack.Pop();
+      stack.Remove(this);
     }
     protected void Execute() {
       if(action != null) action.Invoke();
@@ -35,8 +35,12 @@ namespace Brinonor.OilHunt2 {
     }
     // Update is called once per frame
     void Update () {
-      // Only the top of the stack runs, so one key press triggers a single button.
-      if(Input.GetKeyDown(KeyCode.Escape) && stack.Count > 0 && stack.Peek() == this) Execute();
+      // Only the top of the stack runs, and only once a frame, so one key press triggers a single
+      // button.
+      if(Input.GetKeyDown(KeyCode.Escape) && stack.Count > 0 && stack[stack.Count - 1] == this && handledFrame != Time.frameCount) {
+        handledFrame = Time.frameCount;
+        Execute();
+      }
     }
   }
 }

@@ -112,10 +112,6 @@ namespace Brinonor.OilHunt2 {
       HideContinue(false, false);
     }
     void HandleAdContinuePress() {
-      // Stops the countdown so it cannot end the offer while the ad is loading or playing.
-      if(continueTimer != null) continueTimer.Dispose();
-      continueTimer = null;
-
       var appMgr = AppManager.Instance;
       if(appMgr == null || appMgr.Ads == null) return;
       if(!appMgr.Ads.CanShowUserAds(AdType.Continue, false)) {
@@ -124,6 +120,10 @@ namespace Brinonor.OilHunt2 {
         appMgr.Modal.ShowModal(errMsg, null, true);
         return;
       }
+
+      // Stops the countdown so it cannot end the offer while the ad is loading or playing.
+      if(continueTimer != null) continueTimer.Dispose();
+      continueTimer = null;
 
       // The game is frozen during the ad and resumed when the result arrives, whatever the result.
       Time.timeScale = 0;

@@ -37,6 +37,7 @@ namespace Brinonor.OilHunt2
 		private bool animationComplete;
 		private bool allQuestsComplete;
 		private bool showQuestUpdate;
+		private System.IDisposable progressTimer;
 
 
 		private struct DisplayData
@@ -124,6 +125,9 @@ namespace Brinonor.OilHunt2
 					labelMissionCount.text = displayData.questNumber.ToString();
 				}
 				imageProgress.fillAmount = fill;
+				if (atEndQuest) {
+					ShowQuestsComplete();
+				}
 			} else {
 				// Quick up and down scale, make it more obvious the UI is being updates
 				if (labelNextUnlock != null) {
@@ -187,7 +191,10 @@ namespace Brinonor.OilHunt2
 				return;
 			}
 
-			Observable
+			if (progressTimer != null) {
+				progressTimer.Dispose();
+			}
+			progressTimer = Observable
 				.Interval(System.TimeSpan.FromMilliseconds(textDisplayTime * 1000f))
 				.TakeUntilDestroy(this)
 				.TakeWhile(idx => idx < data.Count - 1)

@@ -87,6 +87,7 @@ namespace Brinonor.OilHunt2
 				return;
 			}
 			isAnimatingButtons = true;
+			isButtonsShowing = false;
 			buttonGroup.interactable = false;
 
 			buttonPopup.OpenMenu(false);

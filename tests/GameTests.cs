@@ -46,6 +46,11 @@ public class GameTests : HostTest
         Host.Touch(1f, new Vector2(0.52f, 0.5f));
         Assert.Equal(0f, Game.Player.transform.position.x);
 
+        EngineHost.FrameStep = 0.005f;
+        try { Host.Touch(0.5f, new Vector2(0.9f, 0.5f)); }
+        finally { EngineHost.FrameStep = 0.02f; }
+        Assert.True(Game.Player.transform.position.x > 0f);
+
         Host.Touch(1f, new Vector2(0.9f, 0.5f));
         Assert.True(Game.Player.transform.position.x > 2f);
         Assert.True(Game.PlayerEnergy.Value < energy - 4f);
@@ -75,6 +80,7 @@ public class GameTests : HostTest
         RunTo(cave);
         Drill();
 
+        Assert.True(Object.FindObjectOfType<OilPipe>().HoleSprite.gameObject.activeSelf);
         Assert.Equal(0f, Game.PlayerOilCollected.Value);
         Assert.True(cave.IsUsed);
         Assert.Equal(5f, cave.Amount);
@@ -135,5 +141,12 @@ public class GameTests : HostTest
         Assert.Equal(new Vector2(main[0].GetBounds().min.x, main[2].GetBounds().max.x), LevelPanner.Limits);
         Assert.Single(controller.Panners[1].BlockQueue);
         Assert.Equal(8, Game.Level.Panners[1].BlockQueue.Count);
+
+        var noLayers = ScriptableObject.CreateInstance<LevelData>();
+        noLayers.MainBlocks = data.MainBlocks;
+        controller = LevelController.CreateLevelController(noLayers, Camera.main, true);
+        main = controller.Panners.Single().BlockQueue.ToArray();
+        Assert.Equal(3, main.Length);
+        Assert.Equal(new Vector2(main[0].GetBounds().min.x, main[2].GetBounds().max.x), LevelPanner.Limits);
     }
 }

@@ -55,6 +55,11 @@ public class StartMenuTests : HostTest
         Assert.Equal("Song2", AudioHost.CurrentSong(Host.Get<PlaylistController>(Menu, "music")));
         Assert.StartsWith("beachHappy", PlayerAnim);
         Assert.Equal("animIdleConnected", Host.Get<Balloon>(Menu, "ship").GetComponentInChildren<Spine.Unity.SkeletonAnimation>().AnimationState.GetCurrent(0).Animation.Name);
+
+        App.PlayerData.levelsWon.Value = OverworldSettings.Instance.LevelCount;
+        SceneManager.LoadScene("StartMenu");
+        EngineHost.Run(1f);
+        Assert.Contains("All missions complete", Screen);
     }
 
     [Fact]
@@ -165,6 +170,14 @@ public class StartMenuTests : HostTest
     [Fact]
     public void RateExitAndEscape()
     {
+        Tap("Settings");
+        Tap("Store");
+        Tap("CloseSettings");
+        Host.Key(KeyCode.Escape);
+        Assert.DoesNotContain("[CloseStore]", Screen);
+
+        SceneManager.LoadScene("StartMenu");
+        EngineHost.Run(1f);
         Tap("Settings");
         Tap("Menu");
         EngineHost.Run(0.5f);

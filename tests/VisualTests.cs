@@ -28,7 +28,7 @@ public class VisualTests : HostTest
         EngineHost.Frame();
 
         Assert.Equal(1, EngineHost.CameraRenderCalls - renders);
-        Assert.Equal(0, EngineHost.HeldTemporaryRenderTextures);
+        Assert.Equal(1, EngineHost.HeldTemporaryRenderTextures);
         var block = new MaterialPropertyBlock();
         quad.GetPropertyBlock(block);
         var texture = (RenderTexture)block.GetTexture("_MainTex");
@@ -40,11 +40,30 @@ public class VisualTests : HostTest
         Assert.Null(GameObject.Find("Metaball layer"));
         Assert.Null(GameObject.Find("Metaball Effect Cam"));
         Assert.True(quad.sharedMaterial == null);
+        Assert.Equal(0, EngineHost.HeldTemporaryRenderTextures);
 
+        var layers = Host.Get<System.Array>(effect, "layers");
+        var two = System.Array.CreateInstance(layers.GetType().GetElementType(), 2);
+        two.SetValue(layers.GetValue(0), 0);
+        two.SetValue(layers.GetValue(0), 1);
+        Host.Set(effect, "layers", two);
         effect.enabled = true;
         EngineHost.Frame();
-        Assert.NotNull(GameObject.Find("Metaball layer"));
-        Assert.Equal(2, EngineHost.CameraRenderCalls - renders);
+        Assert.Equal(3, EngineHost.CameraRenderCalls - renders);
+        var quads = Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "Metaball layer");
+        var textures = quads.Select(r => { var b = new MaterialPropertyBlock(); r.GetPropertyBlock(b); return b.GetTexture("_MainTex"); });
+        Assert.Equal(2, textures.Distinct().Count());
+
+        // Without a shader the effect switches itself off and builds nothing.
+        var bare = new GameObject("NoShader");
+        bare.SetActive(false);
+        bare.AddComponent<Camera>();
+        var off = bare.AddComponent<MetaballEffect>();
+        Host.Set(off, "layers", two);
+        bare.SetActive(true);
+        EngineHost.Frame();
+        Assert.False(off.enabled);
+        Assert.True(Host.Get<Camera>(off, "camEffect") == null);
     }
 
     [Fact]

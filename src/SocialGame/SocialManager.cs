@@ -34,6 +34,8 @@ namespace Brinonor.OilHunt2.SocialGame
         {
 #if UNITY_IOS
             Debug.LogWarning("Tried to login on iOS! this is not currently supported");
+            observer.OnNext(false);
+            observer.OnCompleted();
             yield break;
 #endif
             Debug.Log("Trying to log into social game system");

@@ -26,9 +26,11 @@ namespace Brinonor.OilHunt2.Tutorial {
     public bool WillHide { get; protected set; }
     public override void ShowPanel(bool show) {
       base.ShowPanel(show);
-      // Drops the pending hide handle so a later dispose does not act on a timer that already
-      // fired.
-      if(show == false) hideNotfications = null;
+      // Cancels the pending hide timer so it cannot hide a later notification.
+      if(show == false && hideNotfications != null) {
+        hideNotfications.Dispose();
+        hideNotfications = null;
+      }
     }
     public void ShowNotification(string text) {
       if(hideNotfications != null) hideNotfications.Dispose();

@@ -105,6 +105,7 @@ namespace Brinonor.OilHunt2.Ads.AdMob
                 ad.OnAdFailedToLoad -= HandleLoadFailInterst;
                 ad.OnAdOpening -= HandleOpenedInterst;
                 ad.OnAdClosed -= HandleClosedInterst;
+                ad.Destroy();
             }
 
             var adUnitId = isBootAd ? adUnitIds.bootAd : adUnitIds.interstitialAd;
@@ -427,6 +428,7 @@ namespace Brinonor.OilHunt2.Ads.AdMob
             if (!canShow)
             {
                 Debug.LogErrorFormat("Could not load ad for showing - {0} [{1}]", adType, taskHash);
+                adsStatus[adType] = Ads.AdStatus.Failed;
 
                 observer.OnNext(AdResult.Failed);
                 observer.OnCompleted();

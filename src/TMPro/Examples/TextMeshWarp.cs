@@ -138,7 +138,7 @@ namespace TMPro.Examples
 
             TMP_CharacterInfo[] characterInfos = textInfo.characterInfo;
 
-            for (int i = 0; i < characterInfos.Length; i++)
+            for (int i = 0; i < characterCount; i++)
             {
                 TMP_CharacterInfo charInfo = characterInfos[i];
 

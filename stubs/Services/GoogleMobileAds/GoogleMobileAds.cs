@@ -1,7 +1,8 @@
 // Plain stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api), the ad service: loading
 // raises OnAdLoaded (or OnAdFailedToLoad for an empty ad unit id) on a later frame; Show raises
 // opening (and started for the video) at once, then on a later frame rewarded (video only) and
-// closed. After a show the ad is no longer loaded. No ad is displayed.
+// closed. After a show the ad is no longer loaded; a destroyed interstitial raises no more loads.
+// No ad is displayed.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -35,7 +36,7 @@ namespace GoogleMobileAds.Api
     public class InterstitialAd
     {
         readonly string adUnitId;
-        bool loaded;
+        bool loaded, destroyed;
 
         public InterstitialAd(string adUnitId)
         {
@@ -49,7 +50,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            AdsHost.Load(adUnitId, () => true, () =>
+            AdsHost.Load(adUnitId, () => !destroyed, () =>
             {
                 loaded = true;
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
@@ -57,6 +58,12 @@ namespace GoogleMobileAds.Api
         }
 
         public bool IsLoaded() => loaded;
+
+        public void Destroy()
+        {
+            destroyed = true;
+            loaded = false;
+        }
 
         public void Show()
         {

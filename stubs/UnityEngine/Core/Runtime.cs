@@ -33,8 +33,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // frames keeps counting, as the game's statics outlive a reset in one process.
             frameDelta = frameTime = fixedTimeValue = unscaled = 0f;
-            frames = 0;
             inFixed = false;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
