@@ -49,6 +49,7 @@ public class VisualTests : HostTest
         Host.Set(effect, "layers", two);
         effect.enabled = true;
         EngineHost.Frame();
+        Assert.NotNull(GameObject.Find("Metaball layer"));
         Assert.Equal(3, EngineHost.CameraRenderCalls - renders);
         var quads = Object.FindObjectsOfType<MeshRenderer>().Where(r => r.name == "Metaball layer");
         var textures = quads.Select(r => { var b = new MaterialPropertyBlock(); r.GetPropertyBlock(b); return b.GetTexture("_MainTex"); });
