@@ -51,8 +51,8 @@ namespace Brinonor.OilHunt2 {
       oilRatio.fillAmount = f;
       // Label is clamped and floored while the fill takes the raw value; 0.999 shows 99%, 1.3
       // shows 100%.
-      var newf = (int)Mathf.Floor(Mathf.Clamp01(f) * 100);
-      labelOilRatio.text = string.Format("{0}%", newf);
+      var percent = (int)Mathf.Floor(Mathf.Clamp01(f) * 100);
+      labelOilRatio.text = string.Format("{0}%", percent);
     }
     void OnEnable() {
       // Subscribes once only; re-enabling the object must not add duplicate subscriptions.

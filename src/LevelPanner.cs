@@ -310,8 +310,8 @@ namespace Brinonor.OilHunt2 {
 		}
 
 		private bool BlockIsVisible (LevelBlock block) {
-			bool blah;
-			return BlockIsVisible (block, out blah);
+			bool isHiddenLeft;
+			return BlockIsVisible (block, out isHiddenLeft);
 		}
 
 		private bool BlockIsVisible (LevelBlock block, out bool isHiddenLeft) {

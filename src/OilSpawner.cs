@@ -341,20 +341,20 @@ namespace Brinonor.OilHunt2
                 var physBlobT = oilP.transform;
 
                 var newName = string.Format("Oil Imposter {0}", o);
-                var dustBlobObj = new GameObject(newName);
-                dustBlobObj.layer = phyBlobObj.layer;
-                var dustBlob = dustBlobObj.AddComponent<SpriteRenderer>();
-                dustBlob.sprite = oilP.Sprite.sprite;
-                dustBlob.color = oilP.Sprite.color;
+                var imposterObj = new GameObject(newName);
+                imposterObj.layer = phyBlobObj.layer;
+                var imposter = imposterObj.AddComponent<SpriteRenderer>();
+                imposter.sprite = oilP.Sprite.sprite;
+                imposter.color = oilP.Sprite.color;
 
                 float scale = physBlobT.localScale.x * oilP.Sprite.transform.localScale.x;
 
-                var dustBlobT = dustBlobObj.transform;
-                dustBlobT.position = physBlobT.position;
-                dustBlobT.localScale = new Vector3(scale, scale, scale);
-                dustBlobT.SetParent(tempT);
+                var imposterT = imposterObj.transform;
+                imposterT.position = physBlobT.position;
+                imposterT.localScale = new Vector3(scale, scale, scale);
+                imposterT.SetParent(tempT);
 
-                seq.Insert(0, dustBlobT.DOScale(Vector3.zero, imposterHideSpeed).SetSpeedBased(true));
+                seq.Insert(0, imposterT.DOScale(Vector3.zero, imposterHideSpeed).SetSpeedBased(true));
 
                 oilP.HideParticle();
             }

@@ -843,12 +843,12 @@ namespace Brinonor.OilHunt2
                 }
             }
 
-            int f = -1;
+            int index = -1;
             foreach (SpineAnim a in animSequence)
             {
-                ++f;
-                bool isLast = animSequence.Length - 1 == f;
-                if (f == 0)
+                ++index;
+                bool isLast = animSequence.Length - 1 == index;
+                if (index == 0)
                 {
                     if (useAdd)
                         a.AddAnim(trackIndex, spineSprite, isLast);

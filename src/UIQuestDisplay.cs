@@ -62,8 +62,8 @@ namespace Brinonor.OilHunt2
 				fxWin.gameObject.SetActive(false);
 				fxWin.ObserveEveryValueChanged(ps => ps.particleCount)
 					.TakeUntilDestroy(this)
-					.Subscribe(b => {
-						if (b == 0 && !fxWin.isEmitting) {
+					.Subscribe(particleCount => {
+						if (particleCount == 0 && !fxWin.isEmitting) {
 							fxWin.gameObject.SetActive(false);
 						}
 					});
@@ -92,8 +92,8 @@ namespace Brinonor.OilHunt2
 		}
 
 		private void DisplayUpdate(DisplayData displayData, bool animate, bool atEndQuest, bool canHighlight) {
-			int a = Mathf.Min(displayData.playerLevels, displayData.totalLevels);
-			float fill = (float)a / (float)displayData.totalLevels;
+			int levelsDone = Mathf.Min(displayData.playerLevels, displayData.totalLevels);
+			float fill = (float)levelsDone / (float)displayData.totalLevels;
 
 			if (labelNextUnlock != null) {
 				labelNextUnlock.text = displayData.text;
@@ -104,7 +104,7 @@ namespace Brinonor.OilHunt2
 			}
 
 			if (labelProgressCounter != null) {
-				labelProgressCounter.text = string.Format("{0}/{1}", a, displayData.totalLevels);
+				labelProgressCounter.text = string.Format("{0}/{1}", levelsDone, displayData.totalLevels);
 			}
 			if (labelMissionCount != null) {
 				string s = displayData.questNumber.ToString();
