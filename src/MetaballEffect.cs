@@ -247,7 +247,7 @@ namespace Brinonor.OilHunt2
                 if (renderLayer.texture != null) RenderTexture.ReleaseTemporary(renderLayer.texture);
                 var rt = renderLayer.texture = RenderTexture.GetTemporary(renderWidth, renderHeight, 0);
                 camEffect.targetTexture = rt;
-                camEffect.cullingMask = (int)layer.cullingMask;
+                camEffect.cullingMask = layer.cullingMask;
                 camEffect.Render();
 
                 var props = new MaterialPropertyBlock();

@@ -91,7 +91,7 @@ namespace Brinonor.OilHunt2 {
       var diffCount = totalCount - leftCount;
       // Fill is the share already used; with a total of 5 and 2 left it is 0.6. A zero total would
       // divide by zero.
-      float newFill = (float)diffCount / (float)totalCount;
+      float newFill = (float)diffCount / totalCount;
 
       imgFloodProgress.fillAmount = newFill;
       labelFlood.text = GetFloodText(leftCount);
@@ -233,7 +233,7 @@ namespace Brinonor.OilHunt2 {
       var leftCount = data.PlayerData.oilFloodCount.Value;
       var totalCount = GameSettings.Instance.party.oilFloodSequence[data.PlayerData.oilFloodIndex];
       var diffCount = totalCount - leftCount;
-      float newFill = (float)diffCount / (float)totalCount;
+      float newFill = (float)diffCount / totalCount;
 
       // When flooding, the bar first fills completely, then drains while the faucet turns.
       if(isFlooding) newFill = 1;

@@ -93,7 +93,7 @@ namespace Brinonor.OilHunt2
 
 		private void DisplayUpdate(DisplayData displayData, bool animate, bool atEndQuest, bool canHighlight) {
 			int levelsDone = Mathf.Min(displayData.playerLevels, displayData.totalLevels);
-			float fill = (float)levelsDone / (float)displayData.totalLevels;
+			float fill = (float)levelsDone / displayData.totalLevels;
 
 			if (labelNextUnlock != null) {
 				labelNextUnlock.text = displayData.text;
@@ -239,7 +239,7 @@ namespace Brinonor.OilHunt2
 			
 			text = TextSource.ParseLocalize(text);
 
-			float progRatio = (float)info.playerCount / (float)info.levelCount;
+			float progRatio = (float)info.playerCount / info.levelCount;
 			return new DisplayData{
 				text = text,
 				world = worldName,

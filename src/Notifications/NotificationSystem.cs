@@ -203,7 +203,7 @@ namespace Brinonor.OilHunt2.Notifications {
 				return System.TimeSpan.FromMinutes (2d);
 			}
 
-			return System.TimeSpan.FromHours ((double)hours);
+			return System.TimeSpan.FromHours (hours);
 		}
     }
 }
