@@ -117,8 +117,7 @@ namespace Brinonor.OilHunt2
                     // entries are missing.
                     ++blockId;
 
-                    LevelBlock lb = null;
-                    lb = UnityEngine.Object.Instantiate<LevelBlock>(lba);
+                    LevelBlock lb = UnityEngine.Object.Instantiate<LevelBlock>(lba);
                     if (lb == null)
                         continue;
 

@@ -114,9 +114,7 @@ namespace Brinonor.OilHunt2
             float fudgeX = sizeBottom.Equals(Vector3.zero) ? spriteBottom.sprite.bounds.size.x : sizeBottom.x;
             fudgeX *= 0.5f;
 
-            Vector3 fudge = new Vector3(fudgeX, fudgeY);
-
-            return fudge;
+            return new Vector3(fudgeX, fudgeY);
         }
 
         /// <summary>

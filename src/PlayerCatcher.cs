@@ -869,16 +869,15 @@ namespace Brinonor.OilHunt2
                 track = spineSprite.AnimationState.GetCurrent(trackIndex);
             }
 
-            var t = track;
             // Walks the current entry and its queued Next entries, comparing by animation name.
-            while (t != null)
+            while (track != null)
             {
-                var a = t.Animation;
+                var a = track.Animation;
                 if (a != null && a.Name.Equals(anim.spineAnim.Name))
                 {
                     return true;
                 }
-                t = t.Next;
+                track = track.Next;
             }
             return false;
         }

@@ -33,7 +33,7 @@ namespace Brinonor.OilHunt2 {
             get {
                 Vector3 pos = player.transform.position;
                 pos.y += player.BoundsMax.y;
-                return (pos);
+                return pos;
             }
         }
 
