@@ -331,7 +331,7 @@ namespace Brinonor.OilHunt2
 
                 if (oilP.Body.bodyType == RigidbodyType2D.Dynamic)
                 {
-                    if (Math.Abs(oilP.Body.velocity.y) > 1e-05f)
+                    if (Math.Abs(oilP.Body.velocity.y) > Vector2.kEpsilon)
                     {
                         oilP.HideParticle();
                         continue;

@@ -200,7 +200,7 @@ namespace TMPro.Examples
                 
                 // Acos gives 0–180 degrees; the cross sign below picks the side, e.g. a slope down
                 // at 45° gives 360 - 45 = 315.
-                float dot = Mathf.Acos(Vector3.Dot(horizontal, tangent.normalized)) * 57.2957795f;
+                float dot = Mathf.Acos(Vector3.Dot(horizontal, tangent.normalized)) * Mathf.Rad2Deg;
                 Vector3 cross = Vector3.Cross(horizontal, tangent);
                 float angle = cross.z > 0 ? dot : 360 - dot;
             

@@ -7,6 +7,7 @@ namespace UnityEngine
     [Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
+        public const float kEpsilon = 1E-05f;
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
