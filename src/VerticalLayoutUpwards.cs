@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace Brinonor.OilHunt2
 {
     /// <summary>
-    /// UGUIのVerticalLayoutWithを派生またはコピーして上方向に並ぶようにしたもの
+    /// UGUIのVerticalLayoutGroupを派生またはコピーして上方向に並ぶようにしたもの
     /// </summary>
     public class VerticalLayoutUpwards : VerticalLayoutGroup
     {
